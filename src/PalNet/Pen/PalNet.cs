@@ -1,0 +1,64 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Calbelia.Pen
+{
+    public delegate void PenEventHandler();
+    
+    public unsafe partial class PalNet : System.IDisposable
+    {
+        public PenEventHandler m_onPenReconnect;
+        public PenEventHandler m_onPenDisconnect;
+        public PenEventHandler m_onNewPen;
+        public static PalNet m_ptrPalNet;
+
+        private LManager* m_pPenManager;
+        private pal.CEventNotifier* m_notifier;
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool IsConnected()
+        {
+            if(Module.kc(m_pPenManager) == 0)
+            {
+                return false;
+            }
+            else
+            {
+                return true;
+            }
+        }
+
+        public void SetAutoPowerOffForFirstConnectedPen(short autoPowerOff)
+        {
+            LPen* pPen = Module.kd(m_pPenManager);
+            
+            if(null != pPen)
+            {
+                Module.hp((pal.CPen*)pPen, (ushort)autoPowerOff);
+                Module.Sleep(500);
+            }
+        }
+
+        public byte Round10(byte val)
+        {
+            if(val >= 100)
+            {
+                return 100;
+            }
+            if(val <= 0)
+            {
+                return 0;
+            }
+            
+            if(val % 10 >= 5)
+            {
+                val = (byte)(((byte)(val/10)) + 1);
+            }
+            else
+            {
+                val = (byte)(((byte)(val/10)));
+            }
+            return (byte)(((byte)(val*10)));
+        }
+    }
+}

@@ -1,0 +1,1124 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Runtime.CompilerServices;
+using System.Security;
+
+internal unsafe partial class Module {
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_CloseHandle(void* handle);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_DuplicateHandle(void* handle, void** duplicate);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_IdIsValid(void* id);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_IdCompare(void* first, void* second);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_IdToNum(void* id, ulong* number);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_CreateBuffer(uint bufferType, uint bufferSize, void** buffer);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_BufferPtr(void* buffer, _PAL_BUFFER** data);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_CreateRequest(ushort requestType, void** request);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_RequestPtr(void* request, _PAL_REQUEST** data);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_EventPtr(void* evt, _PAL_EVENT** data);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void* memmove(void* destination, void* source, uint count);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_RegisterNotification(void* handle, HWND__* window, uint message, void* context, void** notification);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int DestroyWindow(HWND__* window);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenReset(void* penObj);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenSynchronize(void* penObj);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenClearMemory(void* penObj);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenWrite(void* penObj, void* inBuffer);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenRequest(void* penObj, void* reqObj);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_DfuDetach(void* penObj);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_DfuDownload(void* penObj, void* inBuffer, uint inAddress);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_DfuAbort(void* penObj);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetTotalMemory(void* penObj, uint* ptrTotal);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetTotalDataMemory(void* penObj, uint* ptrTotal);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetFWVersion(void* penObj, ushort* ptrVersion);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetPWAVersion(void* penObj, ushort* ptrVersion);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetBatteryRange(void* penObj, ushort* ptrMinVoltage, ushort* ptrMaxVoltage);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetPressureRange(void* penObj, ushort* ptrMinPressure, ushort* ptrMaxPressure);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetUsedStrokesMemory(void* penObj, uint* ptrTotal);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetFreeStrokesMemory(void* penObj, uint* ptrTotal);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetBatteryLevel(void* penObj, ushort* ptrLevel);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetBatteryRemainingCapacity(void* penObj, byte* ptrCapacity);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetBatteryChargerDetected(void* penObj, int* ptrDetected);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetBatteryChargerType(void* penObj, byte* ptrType);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetBatteryRecharging(void* penObj, int* ptrRecharging);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetPropertiesMemoryUsed(void* penObj, uint* ptrMemory);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenSetVibratingSystem(void* penObj, int vibratingSystem);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetVibratingSystem(void* penObj, int* pVibratingSystem);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenSetAutoPowerOffDelay(void* penObj, ushort inThreshold);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetAutoPowerOffDelay(void* penObj, ushort* pThreshold);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetDateTime(void* penObj, ulong* ptrDate);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenSetTestMode(void* penObj, int testMode);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetTestMode(void* penObj, int* pTestMode);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenSetVibratorState(void* penObj, int vibratorState);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetVibratorState(void* penObj, int* pVibratorState);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenSetLedColor(void* penObj, byte inLedType, byte ledColor);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetLedColor(void* penObj, byte inLedType, byte* pLedDigits);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetPressureThreshold(void* penObj, byte* pThreshold);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenSetProductionTestFW(void* penObj, ushort fwValue);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenEraseProductionTestFW(void* penObj, ushort fwValue);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetTemperature(void* penObj, byte* pTemperature);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenSetTipState(void* penObj, int inTipOn);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetPositioningStatistics(void* penObj, uint* pMinFsrAnomaly, uint* pMaxFsrAnomaly, uint* pMinPosAnomaly, uint* pMaxPosAnomaly);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetManufTestStatus(void* penObj, byte* pTestCode, int* pTestStatus);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenId(void* penObj, void** ptrId);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_ManagerPopulate(void* manager);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_Manager(ushort type, void** ptrManager);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void delete(void* block);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void* @new(uint size);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void ReleaseBlock(void* block);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int DispatchMessageA(tagMSG* msg);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PeekMessageA(tagMSG* msg, HWND__* window, uint wMsgFilterMin, uint wMsgFilterMax, uint wRemoveMsg);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void __CxxUnregisterExceptionObject(void* storage, int rethrow);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int DefWindowProcA(HWND__* window, uint message, uint wParam, int lParam);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int __CxxQueryExceptionSize();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int __CxxDetectRethrow(void* exceptionPointers);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int __CxxExceptionFilter(void* exceptionPointers, void* type, int adjectives, void* build);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern uint GetLastError();
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void ExceptionDestruct(exception* h);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern exception* ExceptionConstruct(exception* h);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern exception* ExceptionConstruct(exception* h, exception* other);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void LockitDestruct(std._Lockit* h);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern std._Lockit* LockitConstruct(std._Lockit* h, int kind);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int NativeHelper(void* target, uint size, void* where);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern ushort RegisterClassA(tagWNDCLASSA* lpWndClass);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int GetClassInfoA(HINSTANCE__* hInstance, sbyte* lpClassName, tagWNDCLASSA* lpWndClass);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenGetImage(void* penObj, ushort width, ushort height, void** ptrImage);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern HWND__* CreateWindowExA(uint dwExStyle, sbyte* lpClassName, sbyte* lpWindowName, uint dwStyle, int x, int y, int nWidth, int nHeight, HWND__* hWndParent, HMENU__* hMenu, HINSTANCE__* hInstance, void* lpParam);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void StringBaseLengthError(std._String_base* h);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenClose(void* penObj);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void StringBaseRangeError(std._String_base* h);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_ErrorDescription(uint error, sbyte* buffer, uint bufferSize, uint* length);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_IdToString(void* id, sbyte* buffer, uint bufferSize, uint* length);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_EventDescription(uint notif, uint wparam, uint lparam, sbyte* buffer, uint bufferSize, uint* length);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int PAL_PenName(void* penObj, sbyte* buffer, uint bufferSize, uint* length);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void Sleep(uint dwMilliseconds);
+
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern uint strlen(sbyte* text);
+}
+
+unsafe partial class Module {
+    public static std.a* UIntIteratorCopy(std.a* h, std.a* iter)
+    {
+        *(int*)h = *(int*)iter;
+        return h;
+    }
+
+    public static uint* UIntIteratorPtr(std.a* h)
+    {
+        return (uint*)*(int*)h;
+    }
+
+    public static pal.CException* CExceptionConstruct(pal.CException* h, int code)
+    {
+        *(int*)h = code;
+        return h;
+    }
+
+    public static void* HandleValue(pal.CHandle* h)
+    {
+        return (void*)*(int*)((nint)h + 4);
+    }
+
+    public static void SingleInstanceHandleDestruct(pal.CSingleInstanceHandle* h)
+    {
+        fb((pal.CHandle*)h);
+    }
+
+    public static void IdDestruct(pal.CId* h)
+    {
+        fb((pal.CHandle*)h);
+    }
+
+    public static _PAL_BUFFER* BufferData(pal.CBuffer* h)
+    {
+        return (_PAL_BUFFER*)*(int*)((nint)h + 8);
+    }
+
+    public static void RequestDestruct(pal.CRequest* h)
+    {
+        fb((pal.CHandle*)h);
+    }
+
+    public static void ImageDestruct(pal.CImage* h)
+    {
+        fb((pal.CHandle*)h);
+    }
+
+    public static _PAL_EVENT* EventData(pal.CEvent* h)
+    {
+        return (_PAL_EVENT*)*(int*)((nint)h + 8);
+    }
+
+    public static void PenOnEvent(pal.CPen* h, uint evt, uint param1, uint param2)
+    {
+    }
+
+    public static void ManagerOnEvent(pal.CManager* h, uint evt, uint param1, uint param2)
+    {
+    }
+
+    public static void BufferDestruct(pal.CBuffer* h)
+    {
+        fb((pal.CHandle*)h);
+    }
+
+    public static pal.CBuffer* BufferAssign(pal.CBuffer* h, pal.CBuffer* buffer)
+    {
+        fc((pal.CHandle*)h, (pal.CHandle*)buffer);
+        *(int*)((nint)h + 8) = (int)fo(*(int*)((nint)h + 4));
+        return h;
+    }
+
+    public static pal.CRequest* RequestAssign(pal.CRequest* h, pal.CRequest* rhs)
+    {
+        fc((pal.CHandle*)h, (pal.CHandle*)rhs);
+        *(int*)((nint)h + 8) = (int)ft(*(int*)((nint)h + 4));
+        return h;
+    }
+
+    public static void EventDestruct(pal.CEvent* h)
+    {
+        fb((pal.CHandle*)h);
+    }
+
+    public static pal.CEvent* EventAssign(pal.CEvent* h, pal.CEvent* rhs)
+    {
+        fc((pal.CHandle*)h, (pal.CHandle*)rhs);
+        *(int*)((nint)h + 8) = (int)fz(*(int*)((nint)h + 4));
+        return h;
+    }
+
+    public static bool NotifierCreate(pal.CEventNotifier* h, HINSTANCE__* instance)
+    {
+        HWND__* window = CreateWindowExA(0, gi(instance), null, 0x80000000, 0, 0, 0, 0, null, null, instance, null);
+        *(int*)h = (int)window;
+        return window != null;
+    }
+
+    public static void NotifierDestroy(pal.CEventNotifier* h)
+    {
+        uint window = (uint)*(int*)h;
+        if (window != 0) {
+            DestroyWindow((HWND__*)window);
+            *(int*)h = 0;
+        }
+    }
+
+    public static pal.CId* IdAssign(pal.CId* h, pal.CId* id)
+    {
+        fc((pal.CHandle*)h, (pal.CHandle*)id);
+        return h;
+    }
+}
+
+unsafe partial class Module {
+    public static std.b* StringConstruct(std.b* h)
+    {
+        *(int*)((nint)h + 24) = 15;
+        *(int*)((nint)h + 20) = 0;
+        *(sbyte*)((nint)h + 4) = 0;
+        return h;
+    }
+
+    public static std.c* StringBegin(std.b* h, std.c* rhs)
+    {
+        int first = (16u <= (uint)*(int*)((nint)h + 24)) ? *(int*)((nint)h + 4) : (int)((nint)h + 4);
+        *(int*)rhs = first;
+        return rhs;
+    }
+
+    public static void StringResize(std.b* h, uint newsize)
+    {
+        uint size = (uint)*(int*)((nint)h + 20);
+        if (newsize <= size) {
+            jg(h, newsize, uint.MaxValue);
+        } else {
+            iw(h, newsize - size, 0);
+        }
+    }
+
+    public static uint CharAllocatorMaxSize(std.d* h)
+    {
+        return uint.MaxValue;
+    }
+
+    public static sbyte* StringIteratorPtr(std.c* h)
+    {
+        return (sbyte*)*(int*)h;
+    }
+
+    public static void StringResize(std.b* h, uint newsize, sbyte ch)
+    {
+        uint size = (uint)*(int*)((nint)h + 20);
+        if (newsize <= size) {
+            jg(h, newsize, uint.MaxValue);
+        } else {
+            iw(h, newsize - size, ch);
+        }
+    }
+
+    public static std.c* StringIteratorConstruct(std.c* h, sbyte* rhs)
+    {
+        *(int*)h = (int)rhs;
+        return h;
+    }
+
+    public static void CharAssign(sbyte* left, sbyte* right)
+    {
+        *left = *right;
+    }
+
+    public static uint StringMaxSize(std.b* h)
+    {
+        return 0xfffffffe;
+    }
+
+    public static sbyte* CharAllocatorAllocate(std.d* h, uint count, void* where)
+    {
+        return (sbyte*)@new(count);
+    }
+
+    public static sbyte* AllocateArray(uint count, sbyte* where)
+    {
+        return (sbyte*)@new(count);
+    }
+
+    public static sbyte* CharMove(sbyte* destination, sbyte* source, uint count)
+    {
+        return (sbyte*)memmove(destination, source, count);
+    }
+
+    public static sbyte* StringPtr(std.b* h)
+    {
+        return (16u <= (uint)*(int*)((nint)h + 24)) ? (sbyte*)*(int*)((nint)h + 4) : (sbyte*)((nint)h + 4);
+    }
+
+    public static void StringTidy(std.b* h, bool built)
+    {
+        if (built && 16u <= (uint)*(int*)((nint)h + 24)) {
+            delete((void*)*(int*)((nint)h + 4));
+        }
+        *(int*)((nint)h + 24) = 15;
+        *(int*)((nint)h + 20) = 0;
+        *(sbyte*)((nint)h + 4) = 0;
+    }
+
+    public static void CharAllocatorDeallocate(std.d* h, sbyte* buffer, uint count)
+    {
+        delete(buffer);
+    }
+
+    public static std.d* CharAllocatorConstruct(std.d* h)
+    {
+        return h;
+    }
+
+    public static std.e* StringValConstruct(std.e* h, std.d* other)
+    {
+        return h;
+    }
+
+    public static std.d* CharAllocatorConstruct(std.d* h, std.d* other)
+    {
+        return h;
+    }
+
+    public static std.b* StringConstruct(std.b* h, std.b* rhs)
+    {
+        *(int*)((nint)h + 24) = 15;
+        *(int*)((nint)h + 20) = 0;
+        *(sbyte*)((nint)h + 4) = 0;
+        jn(h, rhs, 0u, uint.MaxValue);
+        return h;
+    }
+
+    public static uint StringSize(std.b* h)
+    {
+        return (uint)*(int*)((nint)h + 20);
+    }
+
+    public static sbyte* StringCStr(std.b* h)
+    {
+        return (16u <= (uint)*(int*)((nint)h + 24)) ? (sbyte*)*(int*)((nint)h + 4) : (sbyte*)((nint)h + 4);
+    }
+
+    public static void StringDestruct(std.b* h)
+    {
+        if (16u <= (uint)*(int*)((nint)h + 24)) {
+            delete((void*)*(int*)((nint)h + 4));
+        }
+        *(int*)((nint)h + 24) = 15;
+        *(int*)((nint)h + 20) = 0;
+        *(sbyte*)((nint)h + 4) = 0;
+    }
+}
+
+unsafe partial class Module {
+
+    public static pal.CEventNotifier* NotifierConstruct(pal.CEventNotifier* h)
+    {
+        *(int*)h = 0;
+        return h;
+    }
+
+    public static void NotifierDestruct(pal.CEventNotifier* h)
+    {
+        if (*(int*)h != 0)
+            NotifierDestroy(h);
+    }
+
+    public static pal.CId* PenGetId(pal.CPen* h)
+    {
+        return (pal.CId*)((nint)h + 16);
+    }
+
+    public static void* NotifierDelete(pal.CEventNotifier* h, uint flags)
+    {
+        if (*(int*)h != 0)
+            NotifierDestroy(h);
+
+        if ((flags & 1u) != 0u) {
+            delete(h);
+        }
+        return (void*)h;
+    }
+
+    public static void CALLBACK_onPenDisconnect()
+    {
+        if (Calbelia.Pen.PalNet.m_ptrPalNet.m_onPenDisconnect != null) {
+            Calbelia.Pen.PalNet.m_ptrPalNet.m_onPenDisconnect();
+        }
+        return;
+    }
+
+    public static void CALLBACK_onPenReconnect()
+    {
+        if (Calbelia.Pen.PalNet.m_ptrPalNet.m_onPenReconnect != null) {
+            Calbelia.Pen.PalNet.m_ptrPalNet.m_onPenReconnect();
+        }
+        return;
+    }
+
+    public static void CALLBACK_onNewPen()
+    {
+        if (Calbelia.Pen.PalNet.m_ptrPalNet.m_onNewPen != null) {
+            Calbelia.Pen.PalNet.m_ptrPalNet.m_onNewPen();
+        }
+        return;
+    }
+
+    public static int DllMain(void* hModule, uint ul_reason_for_call, void* lpReserved)
+    {
+        if (1 == ul_reason_for_call) {
+            bd = (HINSTANCE__*)hModule;
+        }
+        return 1;
+    }
+
+    public static bool PenIsOpen(pal.CPen* h)
+    {
+        return 0 != *(int*)((nint)h + 52);
+    }
+
+    public static void ManagerOnError(LManager* h, uint error)
+    {
+    }
+
+    public static std.p* PenVectorConstruct(std.p* h)
+    {
+        *(int*)((nint)h + 4) = 0;
+        *(int*)((nint)h + 8) = 0;
+        *(int*)((nint)h + 12) = 0;
+        return h;
+    }
+
+    public static void PenVectorDestruct(std.p* h)
+    {
+        uint first = (uint)*(int*)((nint)h + 4);
+        if (first != 0)
+            delete((void*)first);
+        *(int*)((nint)h + 4) = 0;
+        *(int*)((nint)h + 8) = 0;
+        *(int*)((nint)h + 12) = 0;
+        return;
+    }
+
+    public static std.m* PenVectorBegin(std.p* h, std.m* rhs)
+    {
+        *(int*)rhs = *(int*)((nint)h + 4);
+        return rhs;
+    }
+
+    public static std.n* PenVectorBegin(std.p* h, std.n* rhs)
+    {
+        *(int*)rhs = *(int*)((nint)h + 4);
+        return rhs;
+    }
+
+    public static std.m* PenVectorEnd(std.p* h, std.m* rhs)
+    {
+        *(int*)rhs = *(int*)((nint)h + 8);
+        return rhs;
+    }
+
+    public static std.n* PenVectorEnd(std.p* h, std.n* rhs)
+    {
+        *(int*)rhs = *(int*)((nint)h + 8);
+        return rhs;
+    }
+
+    public static LPen** PenConstIteratorDeref(std.m* h)
+    {
+        return (LPen**)*(int*)h;
+    }
+
+    public static std.m* PenConstIteratorIncrement(std.m* h)
+    {
+        *(int*)h = *(int*)h + 4;
+        return h;
+    }
+
+    public static bool PenConstIteratorNotEqual(std.m* lhs, std.m* rhs)
+    {
+        return *(int*)lhs != *(int*)rhs;
+    }
+
+    public static std.n* PenIteratorConstruct(std.n* h, std.m* rhs)
+    {
+        *(int*)h = *(int*)rhs;
+        return h;
+    }
+
+    public static LPen** PenIteratorDeref(std.n* h)
+    {
+        return (LPen**)*(int*)h;
+    }
+
+    public static std.n* PenIteratorIncrement(std.n* h)
+    {
+        *(int*)h = *(int*)h + 4;
+        return h;
+    }
+
+    public static bool PenIteratorNotEqual(std.n* lhs, std.n* rhs)
+    {
+        return *(int*)lhs != *(int*)rhs;
+    }
+
+    public static uint PenVectorCapacity(std.p* h)
+    {
+        uint first = (uint)*(int*)((nint)h + 4);
+        return (0 == first) ? 0 : (uint)(*(int*)((nint)h + 12) - (int)first >> 2);
+    }
+
+    public static uint PenVectorSize(std.p* h)
+    {
+        uint first = (uint)*(int*)((nint)h + 4);
+        return (0 == first) ? 0 : (uint)(*(int*)((nint)h + 8) - (int)first >> 2);
+    }
+
+    public static bool PenVectorAllocate(std.p* h, uint size)
+    {
+        *(int*)((nint)h + 4) = 0;
+        *(int*)((nint)h + 8) = 0;
+        *(int*)((nint)h + 12) = 0;
+        if (0 == size)
+            return false;
+        else if (0x3fffffff < size) {
+            lh(h);
+        } else {
+            uint bytes = size * 4u;
+            int first = (int)@new(bytes);
+            *(int*)((nint)h + 4) = first;
+            *(int*)((nint)h + 8) = first;
+            *(int*)((nint)h + 12) = (int)bytes + first;
+        }
+        return true;
+    }
+
+    public static void PenVectorTidy(std.p* h)
+    {
+        uint first = (uint)*(int*)((nint)h + 4);
+        if (first != 0)
+            delete((void*)first);
+        *(int*)((nint)h + 4) = 0;
+        *(int*)((nint)h + 8) = 0;
+        *(int*)((nint)h + 12) = 0;
+        return;
+    }
+
+    public static LPen** PenVectorFill(std.p* h, LPen** ptr, uint count, LPen** val)
+    {
+        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
+        lt(ptr, count, val, (std.o*)h, tag);
+        return (LPen**)((nint)ptr + (int)(count * 4u));
+    }
+
+    public static std.q* PenVectorValConstruct(std.q* h, std.o* rhs)
+    {
+        return h;
+    }
+
+    public static std.o* PenAllocatorConstruct(std.o* h)
+    {
+        return h;
+    }
+
+    public static std.m* PenConstIteratorConstruct(std.m* h, LPen** rhs)
+    {
+        *(int*)h = (int)rhs;
+        return h;
+    }
+
+    public static LPen** PenConstIteratorNode(std.m* h)
+    {
+        return (LPen**)*(int*)h;
+    }
+
+    public static bool PenConstIteratorEqual(std.m* lhs, std.m* rhs)
+    {
+        return *(int*)lhs == *(int*)rhs;
+    }
+
+    public static std.n* PenIteratorConstruct(std.n* h, LPen** rhs)
+    {
+        *(int*)h = (int)rhs;
+        return h;
+    }
+
+    public static bool PenIteratorEqual(std.n* lhs, std.n* rhs)
+    {
+        return *(int*)lhs == *(int*)rhs;
+    }
+
+    public static uint PenVectorMaxSize(std.p* h)
+    {
+        return 0x3fffffff;
+    }
+
+    public static void PenVectorDestroyRange(std.p* h, LPen** first, LPen** last)
+    {
+    }
+}
+
+unsafe partial class Module {
+
+    public static std.o* PenAllocatorConstruct(std.o* h, std.o* rhs)
+    {
+        return h;
+    }
+
+    public static LPen** PenAllocatorAllocate(std.o* h, uint count, void* where)
+    {
+        return (LPen**)@new(count << 2);
+    }
+
+    public static void PenAllocatorDeallocate(std.o* h, LPen** ptr, uint count)
+    {
+        delete(ptr);
+    }
+
+    public static std.m* PenConstIteratorConstruct(std.m* h, std.m* iter)
+    {
+        *(int*)h = *(int*)iter;
+        return h;
+    }
+
+    public static std.m* PenConstIteratorAdd(std.m* h, std.m* rhs, int off)
+    {
+        *(int*)rhs = off * 4 + *(int*)h;
+        return rhs;
+    }
+
+    public static int PenConstIteratorDifference(std.m* h, std.m* other)
+    {
+        return *(int*)h - *(int*)other >> 2;
+    }
+
+    public static uint PenAllocatorMaxSize(std.o* h)
+    {
+        return 0x3fffffff;
+    }
+
+    public static std.m* PenConstIteratorSubtract(std.m* h, std.m* rhs, int off)
+    {
+        *(int*)rhs = *(int*)h - (off << 2);
+        return rhs;
+    }
+
+    public static void PenUninitializedFill(LPen** first, uint count, LPen** val, std.o* al)
+    {
+        std._Nonscalar_ptr_iterator_tag ptrCat = default(std._Nonscalar_ptr_iterator_tag);
+        lt(first, count, val, al, ptrCat);
+    }
+
+    public static void DestroyRange(LPen** first, LPen** last, std.o* al)
+    {
+    }
+
+    public static LPen** AllocateArray(uint count, LPen** where)
+    {
+        return (LPen**)@new(count << 2);
+    }
+
+    public static std._Nonscalar_ptr_iterator_tag PointerCategory(LPen*** first, LPen*** last)
+    {
+        return default(std._Nonscalar_ptr_iterator_tag);
+    }
+
+    public static void DestroyRange(LPen** first, LPen** last, std.o* al, std._Nonscalar_ptr_iterator_tag tag)
+    {
+    }
+
+    public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.m* first, std.m* last)
+    {
+        return default(std._Nonscalar_ptr_iterator_tag);
+    }
+
+    public static void PenAllocatorConstructAt(std.o* h, LPen** ptr, LPen** val)
+    {
+        if (ptr != null) {
+            *(int*)ptr = *(int*)val;
+        }
+    }
+
+    public static void PenAllocatorDestroyAt(std.o* h, LPen** ptr)
+    {
+    }
+
+    public static std.m* PenConstIteratorDecrement(std.m* h)
+    {
+        *(int*)h = *(int*)h + -4;
+        return h;
+    }
+
+    public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.m* first, LPen*** last)
+    {
+        return default(std._Nonscalar_ptr_iterator_tag);
+    }
+
+    public static void ConstructAt(LPen** ptr, LPen** val)
+    {
+        if (ptr != null) {
+            *(int*)ptr = *(int*)val;
+        }
+    }
+
+    public static void DestroyAt(LPen** ptr)
+    {
+    }
+}
+
+unsafe partial class Module {
+    public static void* @new(uint size, void* where)
+    {
+        return where;
+    }
+
+    public static sbyte* LogicErrorWhat(std.logic_error* h)
+    {
+        return StringCStr((std.b*)((nint)h + 12));
+    }
+
+    public static std.b* StringConstruct(std.b* h, sbyte* rhs)
+    {
+        *(int*)((nint)h + 24) = 15;
+        *(int*)((nint)h + 20) = 0;
+        *(sbyte*)((nint)h + 4) = 0;
+        jn(h, rhs, strlen(rhs));
+        return h;
+    }
+
+    public static std.b* StringAssign(std.b* h, sbyte* rhs)
+    {
+        return jn(h, rhs, strlen(rhs));
+    }
+
+    public static uint CharLength(sbyte* ptr)
+    {
+        return strlen(ptr);
+    }
+
+    public static void PenOnError(LPen* h, uint error)
+    {
+    }
+
+    public static void PenOnNotify(LPen* h)
+    {
+        gm((pal.CPen*)h);
+    }
+
+    public static void PenOnBuffer(LPen* h, uint bufferId, uint bytes)
+    {
+    }
+
+    public static std.t* ValueCopyConstruct(std.t* h, std.t* val)
+    {
+        return h;
+    }
+
+    public static sbyte* RuntimeErrorWhat(std.runtime_error* h)
+    {
+        return StringCStr((std.b*)((nint)h + 12));
+    }
+
+    public static std._Timevec* TimevecConstruct(std._Timevec* h, std._Timevec* right)
+    {
+        *(int*)h = *(int*)right;
+        *(int*)right = 0;
+        return h;
+    }
+
+    public static std._Timevec* TimevecAssign(std._Timevec* h, std._Timevec* right)
+    {
+        *(int*)h = *(int*)right;
+        *(int*)right = 0;
+        return h;
+    }
+
+    public static std.locale* LocaleConstruct(std.locale* h, std.locale* right)
+    {
+        int impl = *(int*)right;
+        *(int*)h = impl;
+        nd(impl);
+        return h;
+    }
+
+    public static std.u* UIntVectorBegin(std.w* h, std.u* iter)
+    {
+        *(int*)iter = *(int*)((nint)h + 4);
+        return iter;
+    }
+
+    public static uint UIntVectorSize(std.w* h)
+    {
+        uint first = (uint)*(int*)((nint)h + 4);
+        return (0 == first) ? 0 : (uint)(*(int*)((nint)h + 8) - (int)first >> 2);
+    }
+
+    public static uint UIntVectorMaxSize(std.w* h)
+    {
+        return 0x3fffffff;
+    }
+
+    public static std.v* UIntAllocatorConstruct(std.v* h, std.v* other)
+    {
+        return h;
+    }
+
+    public static uint* UIntAllocatorAllocate(std.v* h, uint count, void* where)
+    {
+        return (uint*)@new(count << 2);
+    }
+
+    public static void UIntAllocatorDeallocate(std.v* h, uint* ptr, uint count)
+    {
+        delete(ptr);
+    }
+
+    public static uint UIntAllocatorMaxSize(std.v* h)
+    {
+        return 0x3fffffff;
+    }
+
+    public static bool UIntVectorAllocate(std.w* h, uint size)
+    {
+        *(int*)((nint)h + 4) = 0;
+        *(int*)((nint)h + 8) = 0;
+        *(int*)((nint)h + 12) = 0;
+        if (0 == size)
+            return false;
+        else if (0x3fffffff < size) {
+            nw(h);
+        } else {
+            uint bytes = size * 4u;
+            int first = (int)@new(bytes);
+            *(int*)((nint)h + 4) = first;
+            *(int*)((nint)h + 8) = first;
+            *(int*)((nint)h + 12) = (int)bytes + first;
+        }
+        return true;
+    }
+
+    public static void UIntVectorDestroyRange(std.w* h, uint* first, uint* last)
+    {
+    }
+
+    public static void UIntVectorTidy(std.w* h)
+    {
+        uint first = (uint)*(int*)((nint)h + 4);
+        if (first != 0)
+            delete((void*)first);
+        *(int*)((nint)h + 4) = 0;
+        *(int*)((nint)h + 8) = 0;
+        *(int*)((nint)h + 12) = 0;
+        return;
+    }
+
+    public static std.x* UIntVectorValConstruct(std.x* h, std.v* al)
+    {
+        return h;
+    }
+
+    public static std.u* UIntIteratorConstruct(std.u* h, uint* ptr)
+    {
+        *(int*)h = (int)ptr;
+        return h;
+    }
+
+    public static std.u* UIntVectorEnd(std.w* h, std.u* rhs)
+    {
+        *(int*)rhs = *(int*)((nint)h + 8);
+        return rhs;
+    }
+
+    public static uint* AllocateArray(uint count, uint* where)
+    {
+        return (uint*)@new(count << 2);
+    }
+
+    public static uint* UIntVectorCopy(std.w* h, std.u first, std.u last, uint* ptr)
+    {
+        return UIntUninitializedCopy(first, last, ptr, (std.v*)h);
+    }
+
+    public static void DestroyRange(uint* first, uint* last, std.v* al)
+    {
+    }
+
+    public static uint* UIntUninitializedCopy(std.u first, std.u last, uint* dest, std.v* al)
+    {
+        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
+        return lz(first, last, dest, al, tag);
+    }
+
+    public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.u* first, uint** last)
+    {
+        return default(std._Nonscalar_ptr_iterator_tag);
+    }
+
+    public static std._Nonscalar_ptr_iterator_tag PointerCategory(uint** first, uint** last)
+    {
+        return default(std._Nonscalar_ptr_iterator_tag);
+    }
+
+    public static void DestroyRange(uint* first, uint* last, std.v* al, std._Nonscalar_ptr_iterator_tag tag)
+    {
+    }
+
+    public static void UIntAllocatorConstructAt(std.v* h, uint* ptr, uint* val)
+    {
+        if (ptr != null) {
+            *(int*)ptr = *(int*)val;
+        }
+    }
+
+    public static void UIntAllocatorDestroyAt(std.v* h, uint* ptr)
+    {
+    }
+
+    public static uint* UIntIteratorDeref(std.u* h)
+    {
+        return (uint*)*(int*)h;
+    }
+
+    public static std.u* UIntIteratorIncrement(std.u* h)
+    {
+        *(int*)h = *(int*)h + 4;
+        return h;
+    }
+
+    public static bool UIntIteratorEqual(std.u* lhs, std.u* rhs)
+    {
+        return *(int*)lhs == *(int*)rhs;
+    }
+
+    public static bool UIntIteratorNotEqual(std.u* lhs, std.u* rhs)
+    {
+        return *(int*)lhs != *(int*)rhs;
+    }
+
+    public static void ConstructAt(uint* ptr, uint* val)
+    {
+        if (ptr != null) {
+            *(int*)ptr = *(int*)val;
+        }
+    }
+
+    public static void DestroyAt(uint* ptr)
+    {
+    }
+}
