@@ -15,6 +15,34 @@ namespace Calbelia.Pen
         private LManager* m_pPenManager;
         private pal.CEventNotifier* m_notifier;
 
+        public PalNet()
+        {
+            m_ptrPalNet = this;
+            m_notifier = Module.NotifierConstruct((pal.CEventNotifier*)Module.@new(4));
+            Module.NotifierCreate(m_notifier, Module.bd);
+            m_pPenManager = Module.ManagerConstruct((LManager*)Module.@new(32), m_notifier);
+
+            tagMSG msg;
+            while(Module.PeekMessageA(&msg, (HWND__*)*(int*)m_notifier, 0, 0, 1) != 0)
+            {
+                Module.DispatchMessageA(&msg);
+            }
+        }
+
+        public void Dispose()
+        {
+            if(null != m_pPenManager)
+            {
+                Module.ManagerDelete(m_pPenManager);
+                m_pPenManager = null;
+            }
+            if(null != m_notifier)
+            {
+                Module.NotifierDelete(m_notifier, 1);
+                m_notifier = null;
+            }
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsConnected()
         {

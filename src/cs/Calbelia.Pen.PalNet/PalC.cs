@@ -4,267 +4,355 @@ using System.Runtime.CompilerServices;
 using System.Security;
 
 internal unsafe partial class Module {
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void _CxxThrowException(void* exceptionObject, _s__ThrowInfo* throwInfo);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_CloseHandle(void* handle);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_DuplicateHandle(void* handle, void** duplicate);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_IdIsValid(void* id);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_IdCompare(void* first, void* second);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_IdToNum(void* id, ulong* number);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_CreateBuffer(uint bufferType, uint bufferSize, void** buffer);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_BufferPtr(void* buffer, _PAL_BUFFER** data);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_CreateRequest(ushort requestType, void** request);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_RequestPtr(void* request, _PAL_REQUEST** data);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_EventPtr(void* evt, _PAL_EVENT** data);
 
+    [DllImport("msvcrt")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void* memmove(void* destination, void* source, uint count);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_RegisterNotification(void* handle, HWND__* window, uint message, void* context, void** notification);
 
+    [DllImport("user32")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int DestroyWindow(HWND__* window);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenReset(void* penObj);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenSynchronize(void* penObj);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenClearMemory(void* penObj);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenWrite(void* penObj, void* inBuffer);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenRequest(void* penObj, void* reqObj);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_DfuDetach(void* penObj);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_DfuDownload(void* penObj, void* inBuffer, uint inAddress);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_DfuAbort(void* penObj);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetTotalMemory(void* penObj, uint* ptrTotal);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetTotalDataMemory(void* penObj, uint* ptrTotal);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetFWVersion(void* penObj, ushort* ptrVersion);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetPWAVersion(void* penObj, ushort* ptrVersion);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetBatteryRange(void* penObj, ushort* ptrMinVoltage, ushort* ptrMaxVoltage);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetPressureRange(void* penObj, ushort* ptrMinPressure, ushort* ptrMaxPressure);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetUsedStrokesMemory(void* penObj, uint* ptrTotal);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetFreeStrokesMemory(void* penObj, uint* ptrTotal);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetBatteryLevel(void* penObj, ushort* ptrLevel);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetBatteryRemainingCapacity(void* penObj, byte* ptrCapacity);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetBatteryChargerDetected(void* penObj, int* ptrDetected);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetBatteryChargerType(void* penObj, byte* ptrType);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetBatteryRecharging(void* penObj, int* ptrRecharging);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetPropertiesMemoryUsed(void* penObj, uint* ptrMemory);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenSetVibratingSystem(void* penObj, int vibratingSystem);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetVibratingSystem(void* penObj, int* pVibratingSystem);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenSetAutoPowerOffDelay(void* penObj, ushort inThreshold);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetAutoPowerOffDelay(void* penObj, ushort* pThreshold);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetDateTime(void* penObj, ulong* ptrDate);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenSetTestMode(void* penObj, int testMode);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetTestMode(void* penObj, int* pTestMode);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenSetVibratorState(void* penObj, int vibratorState);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetVibratorState(void* penObj, int* pVibratorState);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenSetLedColor(void* penObj, byte inLedType, byte ledColor);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetLedColor(void* penObj, byte inLedType, byte* pLedDigits);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetPressureThreshold(void* penObj, byte* pThreshold);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenSetProductionTestFW(void* penObj, ushort fwValue);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenEraseProductionTestFW(void* penObj, ushort fwValue);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetTemperature(void* penObj, byte* pTemperature);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenSetTipState(void* penObj, int inTipOn);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetPositioningStatistics(void* penObj, uint* pMinFsrAnomaly, uint* pMaxFsrAnomaly, uint* pMinPosAnomaly, uint* pMaxPosAnomaly);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetManufTestStatus(void* penObj, byte* pTestCode, int* pTestStatus);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenId(void* penObj, void** ptrId);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_ManagerPopulate(void* manager);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_Manager(ushort type, void** ptrManager);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void delete(void* block);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void* @new(uint size);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void ReleaseBlock(void* block);
 
+    [DllImport("user32")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int DispatchMessageA(tagMSG* msg);
 
+    [DllImport("user32")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PeekMessageA(tagMSG* msg, HWND__* window, uint wMsgFilterMin, uint wMsgFilterMax, uint wRemoveMsg);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void __CxxUnregisterExceptionObject(void* storage, int rethrow);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int __CxxRegisterExceptionObject(void* exceptionPointers, void* storage);
 
+    [DllImport("user32")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int DefWindowProcA(HWND__* window, uint message, uint wParam, int lParam);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int __CxxQueryExceptionSize();
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int __CxxDetectRethrow(void* exceptionPointers);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int __CxxExceptionFilter(void* exceptionPointers, void* type, int adjectives, void* build);
 
+    [DllImport("kernel32")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern uint GetLastError();
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void ExceptionDestruct(exception* h);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern exception* ExceptionConstruct(exception* h);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern exception* ExceptionConstruct(exception* h, exception* other);
 
+    [DllImport("msvcp80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void LockitDestruct(std._Lockit* h);
 
+    [DllImport("msvcp80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern std._Lockit* LockitConstruct(std._Lockit* h, int kind);
 
+    [DllImport("msvcr80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int NativeHelper(void* target, uint size, void* where);
 
+    [DllImport("user32")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern ushort RegisterClassA(tagWNDCLASSA* lpWndClass);
 
+    [DllImport("user32")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int GetClassInfoA(HINSTANCE__* hInstance, sbyte* lpClassName, tagWNDCLASSA* lpWndClass);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenGetImage(void* penObj, ushort width, ushort height, void** ptrImage);
 
+    [DllImport("user32")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern HWND__* CreateWindowExA(uint dwExStyle, sbyte* lpClassName, sbyte* lpWindowName, uint dwStyle, int x, int y, int nWidth, int nHeight, HWND__* hWndParent, HMENU__* hMenu, HINSTANCE__* hInstance, void* lpParam);
 
+    [DllImport("msvcp80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void StringBaseLengthError(std._String_base* h);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenClose(void* penObj);
 
+    [DllImport("msvcp80")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void StringBaseRangeError(std._String_base* h);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_ErrorDescription(uint error, sbyte* buffer, uint bufferSize, uint* length);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_IdToString(void* id, sbyte* buffer, uint bufferSize, uint* length);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_EventDescription(uint notif, uint wparam, uint lparam, sbyte* buffer, uint bufferSize, uint* length);
 
+    [DllImport("pal")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int PAL_PenName(void* penObj, sbyte* buffer, uint bufferSize, uint* length);
 
+    [DllImport("kernel32")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern void Sleep(uint dwMilliseconds);
 
+    [DllImport("msvcrt")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern uint strlen(sbyte* text);
 }
