@@ -106,8 +106,9 @@ unsafe partial class Module {
         if (StringMaxSize(h) - size <= count)
             StringBaseLengthError((std._String_base*)h);
         StringReserve(h, size + count);
+        sbyte* ptr = StringPtr(h);
         for (uint i = 0; i < count; i++) {
-            StringPtr(h)[size + i] = ch;
+            ptr[size + i] = ch;
         }
         StringEos(h, size + count);
         return h;
