@@ -37,7 +37,7 @@ unsafe partial class Module {
     {
         if (message != NotifierMessage)
             return DefWindowProcA(window, message, wParam, lParam);
-        _PAL_EVENT* evt = fz(lParam);
+        _PAL_EVENT* evt = EventPtr(lParam);
         ManagerOnEvent((LManager*)wParam, evt->notif, evt->wparam, evt->lparam);
         PAL_CloseHandle((void*)lParam);
         return 0;
@@ -74,12 +74,12 @@ unsafe partial class Module {
             if (error != 0)
                 PenOnError(pen, error);
             IdDestruct(PenGetId((pal.CPen*)pen));
-            fb((pal.CHandle*)pen);
+            HandleClose((pal.CHandle*)pen);
             delete(pen);
         }
         PenVectorDestruct(pens);
-        fb((pal.CHandle*)((nint)h + 8));
-        fb((pal.CHandle*)h);
+        HandleClose((pal.CHandle*)((nint)h + 8));
+        HandleClose((pal.CHandle*)h);
         delete(h);
     }
 
@@ -106,7 +106,7 @@ unsafe partial class Module {
             LPen* pen = ManagerFindPen(h, 0, id);
             if (pen != null) {
                 PAL_CloseHandle(id);
-                fb((pal.CHandle*)pen);
+                HandleClose((pal.CHandle*)pen);
                 *(int*)((nint)pen + 4) = (int)param1;
                 *(int*)((nint)pen + 52) = 1;
                 CALLBACK_onPenReconnect();

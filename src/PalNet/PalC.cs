@@ -382,12 +382,12 @@ unsafe partial class Module {
 
     public static void SingleInstanceHandleDestruct(pal.CSingleInstanceHandle* h)
     {
-        fb((pal.CHandle*)h);
+        HandleClose((pal.CHandle*)h);
     }
 
     public static void IdDestruct(pal.CId* h)
     {
-        fb((pal.CHandle*)h);
+        HandleClose((pal.CHandle*)h);
     }
 
     public static _PAL_BUFFER* BufferData(pal.CBuffer* h)
@@ -397,12 +397,12 @@ unsafe partial class Module {
 
     public static void RequestDestruct(pal.CRequest* h)
     {
-        fb((pal.CHandle*)h);
+        HandleClose((pal.CHandle*)h);
     }
 
     public static void ImageDestruct(pal.CImage* h)
     {
-        fb((pal.CHandle*)h);
+        HandleClose((pal.CHandle*)h);
     }
 
     public static _PAL_EVENT* EventData(pal.CEvent* h)
@@ -420,32 +420,32 @@ unsafe partial class Module {
 
     public static void BufferDestruct(pal.CBuffer* h)
     {
-        fb((pal.CHandle*)h);
+        HandleClose((pal.CHandle*)h);
     }
 
     public static pal.CBuffer* BufferAssign(pal.CBuffer* h, pal.CBuffer* buffer)
     {
-        fc((pal.CHandle*)h, (pal.CHandle*)buffer);
-        *(int*)((nint)h + 8) = (int)fo(*(int*)((nint)h + 4));
+        HandleAssign((pal.CHandle*)h, (pal.CHandle*)buffer);
+        *(int*)((nint)h + 8) = (int)BufferPtr(*(int*)((nint)h + 4));
         return h;
     }
 
     public static pal.CRequest* RequestAssign(pal.CRequest* h, pal.CRequest* rhs)
     {
-        fc((pal.CHandle*)h, (pal.CHandle*)rhs);
-        *(int*)((nint)h + 8) = (int)ft(*(int*)((nint)h + 4));
+        HandleAssign((pal.CHandle*)h, (pal.CHandle*)rhs);
+        *(int*)((nint)h + 8) = (int)RequestPtr(*(int*)((nint)h + 4));
         return h;
     }
 
     public static void EventDestruct(pal.CEvent* h)
     {
-        fb((pal.CHandle*)h);
+        HandleClose((pal.CHandle*)h);
     }
 
     public static pal.CEvent* EventAssign(pal.CEvent* h, pal.CEvent* rhs)
     {
-        fc((pal.CHandle*)h, (pal.CHandle*)rhs);
-        *(int*)((nint)h + 8) = (int)fz(*(int*)((nint)h + 4));
+        HandleAssign((pal.CHandle*)h, (pal.CHandle*)rhs);
+        *(int*)((nint)h + 8) = (int)EventPtr(*(int*)((nint)h + 4));
         return h;
     }
 
@@ -467,7 +467,7 @@ unsafe partial class Module {
 
     public static pal.CId* IdAssign(pal.CId* h, pal.CId* id)
     {
-        fc((pal.CHandle*)h, (pal.CHandle*)id);
+        HandleAssign((pal.CHandle*)h, (pal.CHandle*)id);
         return h;
     }
 }
@@ -492,9 +492,9 @@ unsafe partial class Module {
     {
         uint size = (uint)*(int*)((nint)h + 20);
         if (newsize <= size) {
-            jg(h, newsize, uint.MaxValue);
+            StringErase(h, newsize, uint.MaxValue);
         } else {
-            iw(h, newsize - size, 0);
+            StringAppend(h, newsize - size, 0);
         }
     }
 
@@ -512,9 +512,9 @@ unsafe partial class Module {
     {
         uint size = (uint)*(int*)((nint)h + 20);
         if (newsize <= size) {
-            jg(h, newsize, uint.MaxValue);
+            StringErase(h, newsize, uint.MaxValue);
         } else {
-            iw(h, newsize - size, ch);
+            StringAppend(h, newsize - size, ch);
         }
     }
 
@@ -589,7 +589,7 @@ unsafe partial class Module {
         *(int*)((nint)h + 24) = 15;
         *(int*)((nint)h + 20) = 0;
         *(sbyte*)((nint)h + 4) = 0;
-        jn(h, rhs, 0u, uint.MaxValue);
+        StringAssign(h, rhs, 0u, uint.MaxValue);
         return h;
     }
 
@@ -786,7 +786,7 @@ unsafe partial class Module {
         if (0 == size)
             return false;
         else if (0x3fffffff < size) {
-            lh(h);
+            PenVectorLengthError(h);
         } else {
             uint bytes = size * 4u;
             int first = (int)@new(bytes);
@@ -811,7 +811,7 @@ unsafe partial class Module {
     public static LPen** PenVectorFill(std.p* h, LPen** ptr, uint count, LPen** val)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        lt(ptr, count, val, (std.o*)h, tag);
+        PenUninitializedFill(ptr, count, val, (std.o*)h, tag);
         return (LPen**)((nint)ptr + (int)(count * 4u));
     }
 
@@ -910,7 +910,7 @@ unsafe partial class Module {
     public static void PenUninitializedFill(LPen** first, uint count, LPen** val, std.o* al)
     {
         std._Nonscalar_ptr_iterator_tag ptrCat = default(std._Nonscalar_ptr_iterator_tag);
-        lt(first, count, val, al, ptrCat);
+        PenUninitializedFill(first, count, val, al, ptrCat);
     }
 
     public static void DestroyRange(LPen** first, LPen** last, std.o* al)
@@ -986,13 +986,13 @@ unsafe partial class Module {
         *(int*)((nint)h + 24) = 15;
         *(int*)((nint)h + 20) = 0;
         *(sbyte*)((nint)h + 4) = 0;
-        jn(h, rhs, strlen(rhs));
+        StringAssign(h, rhs, strlen(rhs));
         return h;
     }
 
     public static std.b* StringAssign(std.b* h, sbyte* rhs)
     {
-        return jn(h, rhs, strlen(rhs));
+        return StringAssign(h, rhs, strlen(rhs));
     }
 
     public static uint CharLength(sbyte* ptr)
@@ -1041,7 +1041,7 @@ unsafe partial class Module {
     {
         int impl = *(int*)right;
         *(int*)h = impl;
-        nd(impl);
+        LocaleIncrementReference(impl);
         return h;
     }
 
@@ -1090,7 +1090,7 @@ unsafe partial class Module {
         if (0 == size)
             return false;
         else if (0x3fffffff < size) {
-            nw(h);
+            UIntVectorLengthError(h);
         } else {
             uint bytes = size * 4u;
             int first = (int)@new(bytes);
@@ -1150,7 +1150,7 @@ unsafe partial class Module {
     public static uint* UIntUninitializedCopy(std.u first, std.u last, uint* dest, std.v* al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return lz(first, last, dest, al, tag);
+        return UIntUninitializedCopy(first, last, dest, al, tag);
     }
 
     public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.u* first, uint** last)

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 // The C++ runtime's members that Module calls, and pal::CHandle's: strings and vectors in the
 // 32-bit layouts of Types.cs, handles closed and duplicated through the pen's library.
 unsafe partial class Module {
-    public static void fb(pal.CHandle* h)
+    public static void HandleClose(pal.CHandle* h)
     {
         void* handle = HandleValue(h);
         if (handle != null) {
@@ -13,32 +13,32 @@ unsafe partial class Module {
         }
     }
 
-    public static pal.CHandle* fc(pal.CHandle* h, pal.CHandle* other)
+    public static pal.CHandle* HandleAssign(pal.CHandle* h, pal.CHandle* other)
     {
         if (h != other) {
             void* duplicate = null;
-            fb(h);
+            HandleClose(h);
             PAL_DuplicateHandle(HandleValue(other), &duplicate);
             *(int*)((nint)h + 4) = (int)duplicate;
         }
         return h;
     }
 
-    public static _PAL_BUFFER* fo(int buffer)
+    public static _PAL_BUFFER* BufferPtr(int buffer)
     {
         _PAL_BUFFER* data = null;
         PAL_BufferPtr((void*)buffer, &data);
         return data;
     }
 
-    public static _PAL_REQUEST* ft(int request)
+    public static _PAL_REQUEST* RequestPtr(int request)
     {
         _PAL_REQUEST* data = null;
         PAL_RequestPtr((void*)request, &data);
         return data;
     }
 
-    public static _PAL_EVENT* fz(int evt)
+    public static _PAL_EVENT* EventPtr(int evt)
     {
         _PAL_EVENT* data = null;
         PAL_EventPtr((void*)evt, &data);
@@ -65,7 +65,7 @@ unsafe partial class Module {
         StringPtr(h)[newsize] = 0;
     }
 
-    public static std.b* jn(std.b* h, sbyte* ptr, uint count)
+    public static std.b* StringAssign(std.b* h, sbyte* ptr, uint count)
     {
         if (StringMaxSize(h) < count)
             StringBaseLengthError((std._String_base*)h);
@@ -75,17 +75,17 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.b* jn(std.b* h, std.b* right, uint off, uint count)
+    public static std.b* StringAssign(std.b* h, std.b* right, uint off, uint count)
     {
         uint size = StringSize(right);
         if (size < off)
             StringBaseRangeError((std._String_base*)h);
         if (size - off < count)
             count = size - off;
-        return jn(h, StringPtr(right) + off, count);
+        return StringAssign(h, StringPtr(right) + off, count);
     }
 
-    public static std.b* jg(std.b* h, uint off, uint count)
+    public static std.b* StringErase(std.b* h, uint off, uint count)
     {
         uint size = StringSize(h);
         if (size < off)
@@ -100,7 +100,7 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.b* iw(std.b* h, uint count, sbyte ch)
+    public static std.b* StringAppend(std.b* h, uint count, sbyte ch)
     {
         uint size = StringSize(h);
         if (StringMaxSize(h) - size <= count)
@@ -115,17 +115,17 @@ unsafe partial class Module {
     }
 
     // vector<T>::_Xlen: a C++ length_error reaches managed callers as an SEHException.
-    public static void lh(std.p* h)
+    public static void PenVectorLengthError(std.p* h)
     {
         throw new SEHException("vector<T> too long");
     }
 
-    public static void nw(std.w* h)
+    public static void UIntVectorLengthError(std.w* h)
     {
         throw new SEHException("vector<T> too long");
     }
 
-    public static void lt(LPen** first, uint count, LPen** val, std.o* al, std._Nonscalar_ptr_iterator_tag tag)
+    public static void PenUninitializedFill(LPen** first, uint count, LPen** val, std.o* al, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; count != 0; count--) {
             PenAllocatorConstructAt(al, first, val);
@@ -133,7 +133,7 @@ unsafe partial class Module {
         }
     }
 
-    public static uint* lz(std.u first, std.u last, uint* dest, std.v* al, std._Nonscalar_ptr_iterator_tag tag)
+    public static uint* UIntUninitializedCopy(std.u first, std.u last, uint* dest, std.v* al, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; UIntIteratorNotEqual(&first, &last); UIntIteratorIncrement(&first)) {
             UIntAllocatorConstructAt(al, dest, UIntIteratorDeref(&first));
@@ -142,7 +142,7 @@ unsafe partial class Module {
         return dest;
     }
 
-    public static void nd(int impl)
+    public static void LocaleIncrementReference(int impl)
     {
         std._Lockit lockit;
         LockitConstruct(&lockit, 0);
