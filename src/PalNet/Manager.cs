@@ -10,7 +10,7 @@ unsafe partial class Module {
     public const uint PalNotifyPenArrival = 1;
     public const uint PalNotifyPenRemoval = 2;
 
-    public static HINSTANCE__* bd;
+    public static HINSTANCE__* DllInstance;
 
     private static readonly WNDPROC NotifierProc = NotifierWindowProc;
     private static readonly sbyte* NotifierClassName = (sbyte*)Marshal.StringToHGlobalAnsi("PalEventNotifier").ToPointer();
@@ -21,7 +21,7 @@ unsafe partial class Module {
         DllMain(Marshal.GetHINSTANCE(typeof(Module).Module).ToPointer(), 1, null);
     }
 
-    public static sbyte* gi(HINSTANCE__* instance)
+    public static sbyte* NotifierRegisterClass(HINSTANCE__* instance)
     {
         tagWNDCLASSA wc = default(tagWNDCLASSA);
         if (GetClassInfoA(instance, NotifierClassName, &wc) == 0) {
@@ -148,7 +148,7 @@ unsafe partial class Module {
     }
 
     // How many of the manager's pens are open.
-    public static uint kc(LManager* h)
+    public static uint ManagerOpenPenCount(LManager* h)
     {
         uint count = 0;
         std.p* pens = (std.p*)((nint)h + 16);
@@ -161,7 +161,7 @@ unsafe partial class Module {
     }
 
     // The manager's first open pen, or null.
-    public static LPen* kd(LManager* h)
+    public static LPen* ManagerFirstOpenPen(LManager* h)
     {
         std.p* pens = (std.p*)((nint)h + 16);
         std.m it, end;
@@ -174,7 +174,7 @@ unsafe partial class Module {
     }
 
     // pal::CPen::SetAutoPowerOffDelay
-    public static void hp(pal.CPen* h, ushort delay)
+    public static void PenSetAutoPowerOffDelay(pal.CPen* h, ushort delay)
     {
         uint error = (uint)PAL_PenSetAutoPowerOffDelay(HandleValue((pal.CHandle*)h), delay);
         if (error != 0)
@@ -182,7 +182,7 @@ unsafe partial class Module {
     }
 
     // pal::CPen::OnNotify
-    public static void gm(pal.CPen* h)
+    public static void PenOnNotify(pal.CPen* h)
     {
     }
 }

@@ -451,7 +451,7 @@ unsafe partial class Module {
 
     public static bool NotifierCreate(pal.CEventNotifier* h, HINSTANCE__* instance)
     {
-        HWND__* window = CreateWindowExA(0, gi(instance), null, 0x80000000, 0, 0, 0, 0, null, null, instance, null);
+        HWND__* window = CreateWindowExA(0, NotifierRegisterClass(instance), null, 0x80000000, 0, 0, 0, 0, null, null, instance, null);
         *(int*)h = (int)window;
         return window != null;
     }
@@ -671,7 +671,7 @@ unsafe partial class Module {
     public static int DllMain(void* hModule, uint ul_reason_for_call, void* lpReserved)
     {
         if (1 == ul_reason_for_call) {
-            bd = (HINSTANCE__*)hModule;
+            DllInstance = (HINSTANCE__*)hModule;
         }
         return 1;
     }
@@ -1006,7 +1006,7 @@ unsafe partial class Module {
 
     public static void PenOnNotify(LPen* h)
     {
-        gm((pal.CPen*)h);
+        PenOnNotify((pal.CPen*)h);
     }
 
     public static void PenOnBuffer(LPen* h, uint bufferId, uint bytes)

@@ -19,7 +19,7 @@ namespace Calbelia.Pen
         {
             m_ptrPalNet = this;
             m_notifier = Module.NotifierConstruct((pal.CEventNotifier*)Module.@new(4));
-            Module.NotifierCreate(m_notifier, Module.bd);
+            Module.NotifierCreate(m_notifier, Module.DllInstance);
             m_pPenManager = Module.ManagerConstruct((LManager*)Module.@new(32), m_notifier);
 
             tagMSG msg;
@@ -46,7 +46,7 @@ namespace Calbelia.Pen
         [return: MarshalAs(UnmanagedType.U1)]
         public bool IsConnected()
         {
-            if(Module.kc(m_pPenManager) == 0)
+            if(Module.ManagerOpenPenCount(m_pPenManager) == 0)
             {
                 return false;
             }
@@ -58,11 +58,11 @@ namespace Calbelia.Pen
 
         public void SetAutoPowerOffForFirstConnectedPen(short autoPowerOff)
         {
-            LPen* pPen = Module.kd(m_pPenManager);
+            LPen* pPen = Module.ManagerFirstOpenPen(m_pPenManager);
             
             if(null != pPen)
             {
-                Module.hp((pal.CPen*)pPen, (ushort)autoPowerOff);
+                Module.PenSetAutoPowerOffDelay((pal.CPen*)pPen, (ushort)autoPowerOff);
                 Module.Sleep(500);
             }
         }
