@@ -53,7 +53,7 @@ unsafe partial class Module {
         if (error != 0)
             ManagerOnError(h, error);
         *(int*)((nint)h + 4) = (int)handle;
-        PenVectorConstruct((std.p*)((nint)h + 16));
+        PenVectorConstruct((std.PenVector*)((nint)h + 16));
         error = (uint)PAL_RegisterNotification(handle, (HWND__*)*(int*)notifier, NotifierMessage, h, &notification);
         if (error != 0)
             ManagerOnError(h, error);
@@ -66,8 +66,8 @@ unsafe partial class Module {
 
     public static void ManagerDelete(LManager* h)
     {
-        std.p* pens = (std.p*)((nint)h + 16);
-        std.n it, end;
+        std.PenVector* pens = (std.PenVector*)((nint)h + 16);
+        std.PenIterator it, end;
         for (PenVectorBegin(pens, &it), PenVectorEnd(pens, &end); PenIteratorNotEqual(&it, &end); PenIteratorIncrement(&it)) {
             LPen* pen = (LPen*)*(int*)PenIteratorDeref(&it);
             uint error = (uint)PAL_PenClose(HandleValue((pal.CHandle*)pen));
@@ -86,8 +86,8 @@ unsafe partial class Module {
     // The manager's pen whose handle is pen, or, when id is given, whose id is the same.
     public static LPen* ManagerFindPen(LManager* h, uint pen, void* id)
     {
-        std.p* pens = (std.p*)((nint)h + 16);
-        std.n it, end;
+        std.PenVector* pens = (std.PenVector*)((nint)h + 16);
+        std.PenIterator it, end;
         for (PenVectorBegin(pens, &it), PenVectorEnd(pens, &end); PenIteratorNotEqual(&it, &end); PenIteratorIncrement(&it)) {
             LPen* known = (LPen*)*(int*)PenIteratorDeref(&it);
             if (id == null ? (uint)*(int*)((nint)known + 4) == pen : 0 == PAL_IdCompare(HandleValue((pal.CHandle*)PenGetId((pal.CPen*)known)), id))
@@ -118,7 +118,7 @@ unsafe partial class Module {
                 *(int*)((nint)pen + 4) = (int)param1;
                 *(int*)((nint)PenGetId((pal.CPen*)pen) + 4) = (int)id;
                 *(int*)((nint)pen + 52) = 1;
-                PenVectorPushBack((std.p*)((nint)h + 16), &pen);
+                PenVectorPushBack((std.PenVector*)((nint)h + 16), &pen);
                 CALLBACK_onNewPen();
             }
         } else if (evt == PalNotifyPenRemoval) {
@@ -130,11 +130,11 @@ unsafe partial class Module {
         }
     }
 
-    public static void PenVectorPushBack(std.p* h, LPen** val)
+    public static void PenVectorPushBack(std.PenVector* h, LPen** val)
     {
         uint size = PenVectorSize(h);
         if (size == PenVectorCapacity(h)) {
-            std.p grown;
+            std.PenVector grown;
             PenVectorAllocate(&grown, size * 2 + 1);
             int first = *(int*)((nint)(&grown) + 4);
             memmove((void*)first, (void*)*(int*)((nint)h + 4), size * 4u);
@@ -143,7 +143,7 @@ unsafe partial class Module {
             *(int*)((nint)h + 8) = first + (int)(size * 4u);
             *(int*)((nint)h + 12) = *(int*)((nint)(&grown) + 12);
         }
-        PenAllocatorConstructAt((std.o*)h, (LPen**)*(int*)((nint)h + 8), val);
+        PenAllocatorConstructAt((std.PenAllocator*)h, (LPen**)*(int*)((nint)h + 8), val);
         *(int*)((nint)h + 8) += 4;
     }
 
@@ -151,8 +151,8 @@ unsafe partial class Module {
     public static uint ManagerOpenPenCount(LManager* h)
     {
         uint count = 0;
-        std.p* pens = (std.p*)((nint)h + 16);
-        std.m it, end;
+        std.PenVector* pens = (std.PenVector*)((nint)h + 16);
+        std.PenConstIterator it, end;
         for (PenVectorBegin(pens, &it), PenVectorEnd(pens, &end); PenConstIteratorNotEqual(&it, &end); PenConstIteratorIncrement(&it)) {
             if (PenIsOpen((pal.CPen*)*(int*)PenConstIteratorDeref(&it)))
                 count++;
@@ -163,8 +163,8 @@ unsafe partial class Module {
     // The manager's first open pen, or null.
     public static LPen* ManagerFirstOpenPen(LManager* h)
     {
-        std.p* pens = (std.p*)((nint)h + 16);
-        std.m it, end;
+        std.PenVector* pens = (std.PenVector*)((nint)h + 16);
+        std.PenConstIterator it, end;
         for (PenVectorBegin(pens, &it), PenVectorEnd(pens, &end); PenConstIteratorNotEqual(&it, &end); PenConstIteratorIncrement(&it)) {
             LPen* pen = (LPen*)*(int*)PenConstIteratorDeref(&it);
             if (PenIsOpen((pal.CPen*)pen))

@@ -358,13 +358,13 @@ internal unsafe partial class Module {
 }
 
 unsafe partial class Module {
-    public static std.a* UIntIteratorCopy(std.a* h, std.a* iter)
+    public static std.UIntConstIterator* UIntIteratorCopy(std.UIntConstIterator* h, std.UIntConstIterator* iter)
     {
         *(int*)h = *(int*)iter;
         return h;
     }
 
-    public static uint* UIntIteratorPtr(std.a* h)
+    public static uint* UIntIteratorPtr(std.UIntConstIterator* h)
     {
         return (uint*)*(int*)h;
     }
@@ -473,7 +473,7 @@ unsafe partial class Module {
 }
 
 unsafe partial class Module {
-    public static std.b* StringConstruct(std.b* h)
+    public static std.String* StringConstruct(std.String* h)
     {
         *(int*)((nint)h + 24) = 15;
         *(int*)((nint)h + 20) = 0;
@@ -481,14 +481,14 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.c* StringBegin(std.b* h, std.c* rhs)
+    public static std.StringIterator* StringBegin(std.String* h, std.StringIterator* rhs)
     {
         int first = (16u <= (uint)*(int*)((nint)h + 24)) ? *(int*)((nint)h + 4) : (int)((nint)h + 4);
         *(int*)rhs = first;
         return rhs;
     }
 
-    public static void StringResize(std.b* h, uint newsize)
+    public static void StringResize(std.String* h, uint newsize)
     {
         uint size = (uint)*(int*)((nint)h + 20);
         if (newsize <= size) {
@@ -498,17 +498,17 @@ unsafe partial class Module {
         }
     }
 
-    public static uint CharAllocatorMaxSize(std.d* h)
+    public static uint CharAllocatorMaxSize(std.CharAllocator* h)
     {
         return uint.MaxValue;
     }
 
-    public static sbyte* StringIteratorPtr(std.c* h)
+    public static sbyte* StringIteratorPtr(std.StringIterator* h)
     {
         return (sbyte*)*(int*)h;
     }
 
-    public static void StringResize(std.b* h, uint newsize, sbyte ch)
+    public static void StringResize(std.String* h, uint newsize, sbyte ch)
     {
         uint size = (uint)*(int*)((nint)h + 20);
         if (newsize <= size) {
@@ -518,7 +518,7 @@ unsafe partial class Module {
         }
     }
 
-    public static std.c* StringIteratorConstruct(std.c* h, sbyte* rhs)
+    public static std.StringIterator* StringIteratorConstruct(std.StringIterator* h, sbyte* rhs)
     {
         *(int*)h = (int)rhs;
         return h;
@@ -529,12 +529,12 @@ unsafe partial class Module {
         *left = *right;
     }
 
-    public static uint StringMaxSize(std.b* h)
+    public static uint StringMaxSize(std.String* h)
     {
         return 0xfffffffe;
     }
 
-    public static sbyte* CharAllocatorAllocate(std.d* h, uint count, void* where)
+    public static sbyte* CharAllocatorAllocate(std.CharAllocator* h, uint count, void* where)
     {
         return (sbyte*)@new(count);
     }
@@ -549,12 +549,12 @@ unsafe partial class Module {
         return (sbyte*)memmove(destination, source, count);
     }
 
-    public static sbyte* StringPtr(std.b* h)
+    public static sbyte* StringPtr(std.String* h)
     {
         return (16u <= (uint)*(int*)((nint)h + 24)) ? (sbyte*)*(int*)((nint)h + 4) : (sbyte*)((nint)h + 4);
     }
 
-    public static void StringTidy(std.b* h, bool built)
+    public static void StringTidy(std.String* h, bool built)
     {
         if (built && 16u <= (uint)*(int*)((nint)h + 24)) {
             delete((void*)*(int*)((nint)h + 4));
@@ -564,27 +564,27 @@ unsafe partial class Module {
         *(sbyte*)((nint)h + 4) = 0;
     }
 
-    public static void CharAllocatorDeallocate(std.d* h, sbyte* buffer, uint count)
+    public static void CharAllocatorDeallocate(std.CharAllocator* h, sbyte* buffer, uint count)
     {
         delete(buffer);
     }
 
-    public static std.d* CharAllocatorConstruct(std.d* h)
+    public static std.CharAllocator* CharAllocatorConstruct(std.CharAllocator* h)
     {
         return h;
     }
 
-    public static std.e* StringValConstruct(std.e* h, std.d* other)
+    public static std.StringVal* StringValConstruct(std.StringVal* h, std.CharAllocator* other)
     {
         return h;
     }
 
-    public static std.d* CharAllocatorConstruct(std.d* h, std.d* other)
+    public static std.CharAllocator* CharAllocatorConstruct(std.CharAllocator* h, std.CharAllocator* other)
     {
         return h;
     }
 
-    public static std.b* StringConstruct(std.b* h, std.b* rhs)
+    public static std.String* StringConstruct(std.String* h, std.String* rhs)
     {
         *(int*)((nint)h + 24) = 15;
         *(int*)((nint)h + 20) = 0;
@@ -593,17 +593,17 @@ unsafe partial class Module {
         return h;
     }
 
-    public static uint StringSize(std.b* h)
+    public static uint StringSize(std.String* h)
     {
         return (uint)*(int*)((nint)h + 20);
     }
 
-    public static sbyte* StringCStr(std.b* h)
+    public static sbyte* StringCStr(std.String* h)
     {
         return (16u <= (uint)*(int*)((nint)h + 24)) ? (sbyte*)*(int*)((nint)h + 4) : (sbyte*)((nint)h + 4);
     }
 
-    public static void StringDestruct(std.b* h)
+    public static void StringDestruct(std.String* h)
     {
         if (16u <= (uint)*(int*)((nint)h + 24)) {
             delete((void*)*(int*)((nint)h + 4));
@@ -685,7 +685,7 @@ unsafe partial class Module {
     {
     }
 
-    public static std.p* PenVectorConstruct(std.p* h)
+    public static std.PenVector* PenVectorConstruct(std.PenVector* h)
     {
         *(int*)((nint)h + 4) = 0;
         *(int*)((nint)h + 8) = 0;
@@ -693,7 +693,7 @@ unsafe partial class Module {
         return h;
     }
 
-    public static void PenVectorDestruct(std.p* h)
+    public static void PenVectorDestruct(std.PenVector* h)
     {
         uint first = (uint)*(int*)((nint)h + 4);
         if (first != 0)
@@ -704,81 +704,81 @@ unsafe partial class Module {
         return;
     }
 
-    public static std.m* PenVectorBegin(std.p* h, std.m* rhs)
+    public static std.PenConstIterator* PenVectorBegin(std.PenVector* h, std.PenConstIterator* rhs)
     {
         *(int*)rhs = *(int*)((nint)h + 4);
         return rhs;
     }
 
-    public static std.n* PenVectorBegin(std.p* h, std.n* rhs)
+    public static std.PenIterator* PenVectorBegin(std.PenVector* h, std.PenIterator* rhs)
     {
         *(int*)rhs = *(int*)((nint)h + 4);
         return rhs;
     }
 
-    public static std.m* PenVectorEnd(std.p* h, std.m* rhs)
+    public static std.PenConstIterator* PenVectorEnd(std.PenVector* h, std.PenConstIterator* rhs)
     {
         *(int*)rhs = *(int*)((nint)h + 8);
         return rhs;
     }
 
-    public static std.n* PenVectorEnd(std.p* h, std.n* rhs)
+    public static std.PenIterator* PenVectorEnd(std.PenVector* h, std.PenIterator* rhs)
     {
         *(int*)rhs = *(int*)((nint)h + 8);
         return rhs;
     }
 
-    public static LPen** PenConstIteratorDeref(std.m* h)
+    public static LPen** PenConstIteratorDeref(std.PenConstIterator* h)
     {
         return (LPen**)*(int*)h;
     }
 
-    public static std.m* PenConstIteratorIncrement(std.m* h)
+    public static std.PenConstIterator* PenConstIteratorIncrement(std.PenConstIterator* h)
     {
         *(int*)h = *(int*)h + 4;
         return h;
     }
 
-    public static bool PenConstIteratorNotEqual(std.m* lhs, std.m* rhs)
+    public static bool PenConstIteratorNotEqual(std.PenConstIterator* lhs, std.PenConstIterator* rhs)
     {
         return *(int*)lhs != *(int*)rhs;
     }
 
-    public static std.n* PenIteratorConstruct(std.n* h, std.m* rhs)
+    public static std.PenIterator* PenIteratorConstruct(std.PenIterator* h, std.PenConstIterator* rhs)
     {
         *(int*)h = *(int*)rhs;
         return h;
     }
 
-    public static LPen** PenIteratorDeref(std.n* h)
+    public static LPen** PenIteratorDeref(std.PenIterator* h)
     {
         return (LPen**)*(int*)h;
     }
 
-    public static std.n* PenIteratorIncrement(std.n* h)
+    public static std.PenIterator* PenIteratorIncrement(std.PenIterator* h)
     {
         *(int*)h = *(int*)h + 4;
         return h;
     }
 
-    public static bool PenIteratorNotEqual(std.n* lhs, std.n* rhs)
+    public static bool PenIteratorNotEqual(std.PenIterator* lhs, std.PenIterator* rhs)
     {
         return *(int*)lhs != *(int*)rhs;
     }
 
-    public static uint PenVectorCapacity(std.p* h)
+    public static uint PenVectorCapacity(std.PenVector* h)
     {
         uint first = (uint)*(int*)((nint)h + 4);
         return (0 == first) ? 0 : (uint)(*(int*)((nint)h + 12) - (int)first >> 2);
     }
 
-    public static uint PenVectorSize(std.p* h)
+    public static uint PenVectorSize(std.PenVector* h)
     {
         uint first = (uint)*(int*)((nint)h + 4);
         return (0 == first) ? 0 : (uint)(*(int*)((nint)h + 8) - (int)first >> 2);
     }
 
-    public static bool PenVectorAllocate(std.p* h, uint size)
+    public static bool PenVectorAllocate(std.PenVector* h, uint size)
     {
         *(int*)((nint)h + 4) = 0;
         *(int*)((nint)h + 8) = 0;
@@ -797,7 +797,7 @@ unsafe partial class Module {
         return true;
     }
 
-    public static void PenVectorTidy(std.p* h)
+    public static void PenVectorTidy(std.PenVector* h)
     {
         uint first = (uint)*(int*)((nint)h + 4);
         if (first != 0)
@@ -808,112 +808,112 @@ unsafe partial class Module {
         return;
     }
 
-    public static LPen** PenVectorFill(std.p* h, LPen** ptr, uint count, LPen** val)
+    public static LPen** PenVectorFill(std.PenVector* h, LPen** ptr, uint count, LPen** val)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        PenUninitializedFill(ptr, count, val, (std.o*)h, tag);
+        PenUninitializedFill(ptr, count, val, (std.PenAllocator*)h, tag);
         return (LPen**)((nint)ptr + (int)(count * 4u));
     }
 
-    public static std.q* PenVectorValConstruct(std.q* h, std.o* rhs)
+    public static std.PenVectorVal* PenVectorValConstruct(std.PenVectorVal* h, std.PenAllocator* rhs)
     {
         return h;
     }
 
-    public static std.o* PenAllocatorConstruct(std.o* h)
+    public static std.PenAllocator* PenAllocatorConstruct(std.PenAllocator* h)
     {
         return h;
     }
 
-    public static std.m* PenConstIteratorConstruct(std.m* h, LPen** rhs)
+    public static std.PenConstIterator* PenConstIteratorConstruct(std.PenConstIterator* h, LPen** rhs)
     {
         *(int*)h = (int)rhs;
         return h;
     }
 
-    public static LPen** PenConstIteratorNode(std.m* h)
+    public static LPen** PenConstIteratorNode(std.PenConstIterator* h)
     {
         return (LPen**)*(int*)h;
     }
 
-    public static bool PenConstIteratorEqual(std.m* lhs, std.m* rhs)
+    public static bool PenConstIteratorEqual(std.PenConstIterator* lhs, std.PenConstIterator* rhs)
     {
         return *(int*)lhs == *(int*)rhs;
     }
 
-    public static std.n* PenIteratorConstruct(std.n* h, LPen** rhs)
+    public static std.PenIterator* PenIteratorConstruct(std.PenIterator* h, LPen** rhs)
     {
         *(int*)h = (int)rhs;
         return h;
     }
 
-    public static bool PenIteratorEqual(std.n* lhs, std.n* rhs)
+    public static bool PenIteratorEqual(std.PenIterator* lhs, std.PenIterator* rhs)
     {
         return *(int*)lhs == *(int*)rhs;
     }
 
-    public static uint PenVectorMaxSize(std.p* h)
+    public static uint PenVectorMaxSize(std.PenVector* h)
     {
         return 0x3fffffff;
     }
 
-    public static void PenVectorDestroyRange(std.p* h, LPen** first, LPen** last)
+    public static void PenVectorDestroyRange(std.PenVector* h, LPen** first, LPen** last)
     {
     }
 }
 
 unsafe partial class Module {
 
-    public static std.o* PenAllocatorConstruct(std.o* h, std.o* rhs)
+    public static std.PenAllocator* PenAllocatorConstruct(std.PenAllocator* h, std.PenAllocator* rhs)
     {
         return h;
     }
 
-    public static LPen** PenAllocatorAllocate(std.o* h, uint count, void* where)
+    public static LPen** PenAllocatorAllocate(std.PenAllocator* h, uint count, void* where)
     {
         return (LPen**)@new(count << 2);
     }
 
-    public static void PenAllocatorDeallocate(std.o* h, LPen** ptr, uint count)
+    public static void PenAllocatorDeallocate(std.PenAllocator* h, LPen** ptr, uint count)
     {
         delete(ptr);
     }
 
-    public static std.m* PenConstIteratorConstruct(std.m* h, std.m* iter)
+    public static std.PenConstIterator* PenConstIteratorConstruct(std.PenConstIterator* h, std.PenConstIterator* iter)
     {
         *(int*)h = *(int*)iter;
         return h;
     }
 
-    public static std.m* PenConstIteratorAdd(std.m* h, std.m* rhs, int off)
+    public static std.PenConstIterator* PenConstIteratorAdd(std.PenConstIterator* h, std.PenConstIterator* rhs, int off)
     {
         *(int*)rhs = off * 4 + *(int*)h;
         return rhs;
     }
 
-    public static int PenConstIteratorDifference(std.m* h, std.m* other)
+    public static int PenConstIteratorDifference(std.PenConstIterator* h, std.PenConstIterator* other)
     {
         return *(int*)h - *(int*)other >> 2;
     }
 
-    public static uint PenAllocatorMaxSize(std.o* h)
+    public static uint PenAllocatorMaxSize(std.PenAllocator* h)
     {
         return 0x3fffffff;
     }
 
-    public static std.m* PenConstIteratorSubtract(std.m* h, std.m* rhs, int off)
+    public static std.PenConstIterator* PenConstIteratorSubtract(std.PenConstIterator* h, std.PenConstIterator* rhs, int off)
     {
         *(int*)rhs = *(int*)h - (off << 2);
         return rhs;
     }
 
-    public static void PenUninitializedFill(LPen** first, uint count, LPen** val, std.o* al)
+    public static void PenUninitializedFill(LPen** first, uint count, LPen** val, std.PenAllocator* al)
     {
         std._Nonscalar_ptr_iterator_tag ptrCat = default(std._Nonscalar_ptr_iterator_tag);
         PenUninitializedFill(first, count, val, al, ptrCat);
     }
 
-    public static void DestroyRange(LPen** first, LPen** last, std.o* al)
+    public static void DestroyRange(LPen** first, LPen** last, std.PenAllocator* al)
     {
     }
 
@@ -927,33 +927,33 @@ unsafe partial class Module {
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    public static void DestroyRange(LPen** first, LPen** last, std.o* al, std._Nonscalar_ptr_iterator_tag tag)
+    public static void DestroyRange(LPen** first, LPen** last, std.PenAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
     {
     }
 
-    public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.m* first, std.m* last)
+    public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.PenConstIterator* first, std.PenConstIterator* last)
     {
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    public static void PenAllocatorConstructAt(std.o* h, LPen** ptr, LPen** val)
+    public static void PenAllocatorConstructAt(std.PenAllocator* h, LPen** ptr, LPen** val)
     {
         if (ptr != null) {
             *(int*)ptr = *(int*)val;
         }
     }
 
-    public static void PenAllocatorDestroyAt(std.o* h, LPen** ptr)
+    public static void PenAllocatorDestroyAt(std.PenAllocator* h, LPen** ptr)
     {
     }
 
-    public static std.m* PenConstIteratorDecrement(std.m* h)
+    public static std.PenConstIterator* PenConstIteratorDecrement(std.PenConstIterator* h)
     {
         *(int*)h = *(int*)h + -4;
         return h;
     }
 
-    public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.m* first, LPen*** last)
+    public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.PenConstIterator* first, LPen*** last)
     {
         return default(std._Nonscalar_ptr_iterator_tag);
     }
@@ -978,10 +978,10 @@ unsafe partial class Module {
 
     public static sbyte* LogicErrorWhat(std.logic_error* h)
     {
-        return StringCStr((std.b*)((nint)h + 12));
+        return StringCStr((std.String*)((nint)h + 12));
     }
 
-    public static std.b* StringConstruct(std.b* h, sbyte* rhs)
+    public static std.String* StringConstruct(std.String* h, sbyte* rhs)
     {
         *(int*)((nint)h + 24) = 15;
         *(int*)((nint)h + 20) = 0;
@@ -990,7 +990,7 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.b* StringAssign(std.b* h, sbyte* rhs)
+    public static std.String* StringAssign(std.String* h, sbyte* rhs)
     {
         return StringAssign(h, rhs, strlen(rhs));
     }
@@ -1020,7 +1020,7 @@ unsafe partial class Module {
 
     public static sbyte* RuntimeErrorWhat(std.runtime_error* h)
     {
-        return StringCStr((std.b*)((nint)h + 12));
+        return StringCStr((std.String*)((nint)h + 12));
     }
 
     public static std._Timevec* TimevecConstruct(std._Timevec* h, std._Timevec* right)
@@ -1045,44 +1045,44 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.u* UIntVectorBegin(std.w* h, std.u* iter)
+    public static std.UIntIterator* UIntVectorBegin(std.UIntVector* h, std.UIntIterator* iter)
     {
         *(int*)iter = *(int*)((nint)h + 4);
         return iter;
     }
 
-    public static uint UIntVectorSize(std.w* h)
+    public static uint UIntVectorSize(std.UIntVector* h)
     {
         uint first = (uint)*(int*)((nint)h + 4);
         return (0 == first) ? 0 : (uint)(*(int*)((nint)h + 8) - (int)first >> 2);
     }
 
-    public static uint UIntVectorMaxSize(std.w* h)
+    public static uint UIntVectorMaxSize(std.UIntVector* h)
     {
         return 0x3fffffff;
     }
 
-    public static std.v* UIntAllocatorConstruct(std.v* h, std.v* other)
+    public static std.UIntAllocator* UIntAllocatorConstruct(std.UIntAllocator* h, std.UIntAllocator* other)
     {
         return h;
     }
 
-    public static uint* UIntAllocatorAllocate(std.v* h, uint count, void* where)
+    public static uint* UIntAllocatorAllocate(std.UIntAllocator* h, uint count, void* where)
     {
         return (uint*)@new(count << 2);
     }
 
-    public static void UIntAllocatorDeallocate(std.v* h, uint* ptr, uint count)
+    public static void UIntAllocatorDeallocate(std.UIntAllocator* h, uint* ptr, uint count)
     {
         delete(ptr);
     }
 
-    public static uint UIntAllocatorMaxSize(std.v* h)
+    public static uint UIntAllocatorMaxSize(std.UIntAllocator* h)
     {
         return 0x3fffffff;
     }
 
-    public static bool UIntVectorAllocate(std.w* h, uint size)
+    public static bool UIntVectorAllocate(std.UIntVector* h, uint size)
     {
         *(int*)((nint)h + 4) = 0;
         *(int*)((nint)h + 8) = 0;
@@ -1101,11 +1101,11 @@ unsafe partial class Module {
         return true;
     }
 
-    public static void UIntVectorDestroyRange(std.w* h, uint* first, uint* last)
+    public static void UIntVectorDestroyRange(std.UIntVector* h, uint* first, uint* last)
     {
     }
 
-    public static void UIntVectorTidy(std.w* h)
+    public static void UIntVectorTidy(std.UIntVector* h)
     {
         uint first = (uint)*(int*)((nint)h + 4);
         if (first != 0)
@@ -1116,18 +1116,18 @@ unsafe partial class Module {
         return;
     }
 
-    public static std.x* UIntVectorValConstruct(std.x* h, std.v* al)
+    public static std.UIntVectorVal* UIntVectorValConstruct(std.UIntVectorVal* h, std.UIntAllocator* al)
     {
         return h;
     }
 
-    public static std.u* UIntIteratorConstruct(std.u* h, uint* ptr)
+    public static std.UIntIterator* UIntIteratorConstruct(std.UIntIterator* h, uint* ptr)
     {
         *(int*)h = (int)ptr;
         return h;
     }
 
-    public static std.u* UIntVectorEnd(std.w* h, std.u* rhs)
+    public static std.UIntIterator* UIntVectorEnd(std.UIntVector* h, std.UIntIterator* rhs)
     {
         *(int*)rhs = *(int*)((nint)h + 8);
         return rhs;
@@ -1138,22 +1138,22 @@ unsafe partial class Module {
         return (uint*)@new(count << 2);
     }
 
-    public static uint* UIntVectorCopy(std.w* h, std.u first, std.u last, uint* ptr)
+    public static uint* UIntVectorCopy(std.UIntVector* h, std.UIntIterator first, std.UIntIterator last, uint* ptr)
     {
-        return UIntUninitializedCopy(first, last, ptr, (std.v*)h);
+        return UIntUninitializedCopy(first, last, ptr, (std.UIntAllocator*)h);
     }
 
-    public static void DestroyRange(uint* first, uint* last, std.v* al)
+    public static void DestroyRange(uint* first, uint* last, std.UIntAllocator* al)
     {
     }
 
-    public static uint* UIntUninitializedCopy(std.u first, std.u last, uint* dest, std.v* al)
+    public static uint* UIntUninitializedCopy(std.UIntIterator first, std.UIntIterator last, uint* dest, std.UIntAllocator* al)
     {
         std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
         return UIntUninitializedCopy(first, last, dest, al, tag);
     }
 
-    public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.u* first, uint** last)
+    public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.UIntIterator* first, uint** last)
     {
         return default(std._Nonscalar_ptr_iterator_tag);
     }
@@ -1163,38 +1163,38 @@ unsafe partial class Module {
         return default(std._Nonscalar_ptr_iterator_tag);
     }
 
-    public static void DestroyRange(uint* first, uint* last, std.v* al, std._Nonscalar_ptr_iterator_tag tag)
+    public static void DestroyRange(uint* first, uint* last, std.UIntAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
     {
     }
 
-    public static void UIntAllocatorConstructAt(std.v* h, uint* ptr, uint* val)
+    public static void UIntAllocatorConstructAt(std.UIntAllocator* h, uint* ptr, uint* val)
     {
         if (ptr != null) {
             *(int*)ptr = *(int*)val;
         }
     }
 
-    public static void UIntAllocatorDestroyAt(std.v* h, uint* ptr)
+    public static void UIntAllocatorDestroyAt(std.UIntAllocator* h, uint* ptr)
     {
     }
 
-    public static uint* UIntIteratorDeref(std.u* h)
+    public static uint* UIntIteratorDeref(std.UIntIterator* h)
     {
         return (uint*)*(int*)h;
     }
 
-    public static std.u* UIntIteratorIncrement(std.u* h)
+    public static std.UIntIterator* UIntIteratorIncrement(std.UIntIterator* h)
     {
         *(int*)h = *(int*)h + 4;
         return h;
     }
 
-    public static bool UIntIteratorEqual(std.u* lhs, std.u* rhs)
+    public static bool UIntIteratorEqual(std.UIntIterator* lhs, std.UIntIterator* rhs)
     {
         return *(int*)lhs == *(int*)rhs;
     }
 
-    public static bool UIntIteratorNotEqual(std.u* lhs, std.u* rhs)
+    public static bool UIntIteratorNotEqual(std.UIntIterator* lhs, std.UIntIterator* rhs)
     {
         return *(int*)lhs != *(int*)rhs;
     }

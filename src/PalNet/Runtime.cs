@@ -46,7 +46,7 @@ unsafe partial class Module {
     }
 
     // Makes room for newsize characters, keeping those the string has.
-    public static void StringReserve(std.b* h, uint newsize)
+    public static void StringReserve(std.String* h, uint newsize)
     {
         uint size = StringSize(h);
         if (newsize > (uint)*(int*)((nint)h + 24)) {
@@ -59,13 +59,13 @@ unsafe partial class Module {
         }
     }
 
-    public static void StringEos(std.b* h, uint newsize)
+    public static void StringEos(std.String* h, uint newsize)
     {
         *(int*)((nint)h + 20) = (int)newsize;
         StringPtr(h)[newsize] = 0;
     }
 
-    public static std.b* StringAssign(std.b* h, sbyte* ptr, uint count)
+    public static std.String* StringAssign(std.String* h, sbyte* ptr, uint count)
     {
         if (StringMaxSize(h) < count)
             StringBaseLengthError((std._String_base*)h);
@@ -75,7 +75,7 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.b* StringAssign(std.b* h, std.b* right, uint off, uint count)
+    public static std.String* StringAssign(std.String* h, std.String* right, uint off, uint count)
     {
         uint size = StringSize(right);
         if (size < off)
@@ -85,7 +85,7 @@ unsafe partial class Module {
         return StringAssign(h, StringPtr(right) + off, count);
     }
 
-    public static std.b* StringErase(std.b* h, uint off, uint count)
+    public static std.String* StringErase(std.String* h, uint off, uint count)
     {
         uint size = StringSize(h);
         if (size < off)
@@ -100,7 +100,7 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.b* StringAppend(std.b* h, uint count, sbyte ch)
+    public static std.String* StringAppend(std.String* h, uint count, sbyte ch)
     {
         uint size = StringSize(h);
         if (StringMaxSize(h) - size <= count)
@@ -115,17 +115,17 @@ unsafe partial class Module {
     }
 
     // vector<T>::_Xlen: a C++ length_error reaches managed callers as an SEHException.
-    public static void PenVectorLengthError(std.p* h)
+    public static void PenVectorLengthError(std.PenVector* h)
     {
         throw new SEHException("vector<T> too long");
     }
 
-    public static void UIntVectorLengthError(std.w* h)
+    public static void UIntVectorLengthError(std.UIntVector* h)
     {
         throw new SEHException("vector<T> too long");
     }
 
-    public static void PenUninitializedFill(LPen** first, uint count, LPen** val, std.o* al, std._Nonscalar_ptr_iterator_tag tag)
+    public static void PenUninitializedFill(LPen** first, uint count, LPen** val, std.PenAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; count != 0; count--) {
             PenAllocatorConstructAt(al, first, val);
@@ -133,7 +133,7 @@ unsafe partial class Module {
         }
     }
 
-    public static uint* UIntUninitializedCopy(std.u first, std.u last, uint* dest, std.v* al, std._Nonscalar_ptr_iterator_tag tag)
+    public static uint* UIntUninitializedCopy(std.UIntIterator first, std.UIntIterator last, uint* dest, std.UIntAllocator* al, std._Nonscalar_ptr_iterator_tag tag)
     {
         for (; UIntIteratorNotEqual(&first, &last); UIntIteratorIncrement(&first)) {
             UIntAllocatorConstructAt(al, dest, UIntIteratorDeref(&first));

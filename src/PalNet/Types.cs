@@ -6,7 +6,7 @@ using System.Runtime.InteropServices;
 // 32-bit layouts: Module reaches their members through raw offsets, noted beside each type.
 
 // The product's pen manager, a pal::CManager (+0 vtable, +4 manager handle, +8 notification
-// handle as a pal::CHandle) followed by its pens, a std.p at +16.
+// handle as a pal::CHandle) followed by its pens, a std.PenVector at +16.
 [StructLayout(LayoutKind.Sequential, Size = 32)]
 [NativeCppClass]
 internal struct LManager { }
@@ -131,48 +131,48 @@ namespace pal
 
 namespace std
 {
-    // Iterators hold their pointer at +0: a and u over uint, c over char, m and n over LPen*.
+    // Iterators hold their pointer at +0.
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct a { }
+    internal struct UIntConstIterator { }
 
     // The string: characters or their pointer at +4, size at +20, capacity at +24.
     [StructLayout(LayoutKind.Sequential, Size = 28)]
     [NativeCppClass]
-    internal struct b { }
+    internal struct String { }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct c { }
+    internal struct StringIterator { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct d { }
+    internal struct CharAllocator { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct e { }
+    internal struct StringVal { }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct m { }
+    internal struct PenConstIterator { }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct n { }
+    internal struct PenIterator { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct o { }
+    internal struct PenAllocator { }
 
-    // The vectors of LPen* (p) and uint (w): first, last and end at +4, +8, +12.
+    // The vectors of LPen* and uint: first, last and end at +4, +8, +12.
     [StructLayout(LayoutKind.Sequential, Size = 16)]
     [NativeCppClass]
-    internal struct p { }
+    internal struct PenVector { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct q { }
+    internal struct PenVectorVal { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
@@ -180,19 +180,19 @@ namespace std
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
-    internal struct u { }
+    internal struct UIntIterator { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct v { }
+    internal struct UIntAllocator { }
 
     [StructLayout(LayoutKind.Sequential, Size = 16)]
     [NativeCppClass]
-    internal struct w { }
+    internal struct UIntVector { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     [NativeCppClass]
-    internal struct x { }
+    internal struct UIntVectorVal { }
 
     [StructLayout(LayoutKind.Sequential, Size = 4)]
     [NativeCppClass]
@@ -206,7 +206,7 @@ namespace std
     [NativeCppClass]
     internal struct _String_base { }
 
-    // An exception (12 bytes), then its message, a std.b at +12.
+    // An exception (12 bytes), then its message, a std.String at +12.
     [StructLayout(LayoutKind.Sequential, Size = 40)]
     [NativeCppClass]
     internal struct logic_error { }
