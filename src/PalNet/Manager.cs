@@ -111,8 +111,8 @@ unsafe partial class Module {
                 *(int*)((nint)pen + 52) = 1;
                 CALLBACK_onPenReconnect();
             } else {
-                pen = (LPen*)@new(56);
-                for (int offset = 0; offset < 56; offset += 4) {
+                pen = (LPen*)@new((uint)sizeof(LPen));
+                for (int offset = 0; offset < sizeof(LPen); offset += 4) {
                     *(int*)((nint)pen + offset) = 0;
                 }
                 *(int*)((nint)pen + 4) = (int)param1;

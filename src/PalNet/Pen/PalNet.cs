@@ -18,9 +18,9 @@ namespace Calbelia.Pen
         public PalNet()
         {
             m_ptrPalNet = this;
-            m_notifier = Module.NotifierConstruct((pal.CEventNotifier*)Module.@new(4));
+            m_notifier = Module.NotifierConstruct((pal.CEventNotifier*)Module.@new((uint)sizeof(pal.CEventNotifier)));
             Module.NotifierCreate(m_notifier, Module.DllInstance);
-            m_pPenManager = Module.ManagerConstruct((LManager*)Module.@new(32), m_notifier);
+            m_pPenManager = Module.ManagerConstruct((LManager*)Module.@new((uint)sizeof(LManager)), m_notifier);
 
             tagMSG msg;
             while(Module.PeekMessageA(&msg, (HWND__*)*(int*)m_notifier, 0, 0, 1) != 0)
@@ -80,13 +80,13 @@ namespace Calbelia.Pen
             
             if(val % 10 >= 5)
             {
-                val = (byte)(((byte)(val/10)) + 1);
+                val = (byte)(val/10 + 1);
             }
             else
             {
-                val = (byte)(((byte)(val/10)));
+                val = (byte)(val/10);
             }
-            return (byte)(((byte)(val*10)));
+            return (byte)(val*10);
         }
     }
 }
