@@ -1,4 +1,4 @@
-/* Stand-in for Windows' kernel32.dll: Sleep, the one function of it that PalNet's jobs call. */
+/* Stand-in for Windows' kernel32.dll: Sleep, the one function of it that PalNet calls. */
 #include <stdint.h>
 #include <time.h>
 

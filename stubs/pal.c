@@ -1,5 +1,5 @@
-/* Stand-in for the pen and its driver library (pal.dll): the PAL_* functions that PalNet's jobs
-   call. The pens present when a manager is populated come from the PAL_PENS setting, a list of
+/* Stand-in for the pen and its driver library (pal.dll): the PAL_* functions that PalNet
+   calls. The pens present when a manager is populated come from the PAL_PENS setting, a list of
    name:id pairs ("alpha:1001,beta:1002"). Each pen that arrives or goes away is posted, as a PAL
    event handle, to every window registered for notifications (PostMessageA of user32.c). The
    PalStub_* calls are for tests: plug and unplug a pen, read what a pen was sent, count the
