@@ -481,11 +481,11 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.StringIterator* StringBegin(std.String* h, std.StringIterator* rhs)
+    public static std.StringIterator* StringBegin(std.String* h, std.StringIterator* result)
     {
         int first = (16u <= (uint)*(int*)((nint)h + 24)) ? *(int*)((nint)h + 4) : (int)((nint)h + 4);
-        *(int*)rhs = first;
-        return rhs;
+        *(int*)result = first;
+        return result;
     }
 
     public static void StringResize(std.String* h, uint newsize)
@@ -704,28 +704,28 @@ unsafe partial class Module {
         return;
     }
 
-    public static std.PenConstIterator* PenVectorBegin(std.PenVector* h, std.PenConstIterator* rhs)
+    public static std.PenConstIterator* PenVectorBegin(std.PenVector* h, std.PenConstIterator* result)
     {
-        *(int*)rhs = *(int*)((nint)h + 4);
-        return rhs;
+        *(int*)result = *(int*)((nint)h + 4);
+        return result;
     }
 
-    public static std.PenIterator* PenVectorBegin(std.PenVector* h, std.PenIterator* rhs)
+    public static std.PenIterator* PenVectorBegin(std.PenVector* h, std.PenIterator* result)
     {
-        *(int*)rhs = *(int*)((nint)h + 4);
-        return rhs;
+        *(int*)result = *(int*)((nint)h + 4);
+        return result;
     }
 
-    public static std.PenConstIterator* PenVectorEnd(std.PenVector* h, std.PenConstIterator* rhs)
+    public static std.PenConstIterator* PenVectorEnd(std.PenVector* h, std.PenConstIterator* result)
     {
-        *(int*)rhs = *(int*)((nint)h + 8);
-        return rhs;
+        *(int*)result = *(int*)((nint)h + 8);
+        return result;
     }
 
-    public static std.PenIterator* PenVectorEnd(std.PenVector* h, std.PenIterator* rhs)
+    public static std.PenIterator* PenVectorEnd(std.PenVector* h, std.PenIterator* result)
     {
-        *(int*)rhs = *(int*)((nint)h + 8);
-        return rhs;
+        *(int*)result = *(int*)((nint)h + 8);
+        return result;
     }
 
     public static LPen** PenConstIteratorDeref(std.PenConstIterator* h)
@@ -885,10 +885,10 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.PenConstIterator* PenConstIteratorAdd(std.PenConstIterator* h, std.PenConstIterator* rhs, int off)
+    public static std.PenConstIterator* PenConstIteratorAdd(std.PenConstIterator* h, std.PenConstIterator* result, int off)
     {
-        *(int*)rhs = off * 4 + *(int*)h;
-        return rhs;
+        *(int*)result = off * 4 + *(int*)h;
+        return result;
     }
 
     public static int PenConstIteratorDifference(std.PenConstIterator* h, std.PenConstIterator* other)
@@ -901,10 +901,10 @@ unsafe partial class Module {
         return 0x3fffffff;
     }
 
-    public static std.PenConstIterator* PenConstIteratorSubtract(std.PenConstIterator* h, std.PenConstIterator* rhs, int off)
+    public static std.PenConstIterator* PenConstIteratorSubtract(std.PenConstIterator* h, std.PenConstIterator* result, int off)
     {
-        *(int*)rhs = *(int*)h - (off << 2);
-        return rhs;
+        *(int*)result = *(int*)h - (off << 2);
+        return result;
     }
 
     public static void PenUninitializedFill(LPen** first, uint count, LPen** val, std.PenAllocator* al)
@@ -1127,10 +1127,10 @@ unsafe partial class Module {
         return h;
     }
 
-    public static std.UIntIterator* UIntVectorEnd(std.UIntVector* h, std.UIntIterator* rhs)
+    public static std.UIntIterator* UIntVectorEnd(std.UIntVector* h, std.UIntIterator* result)
     {
-        *(int*)rhs = *(int*)((nint)h + 8);
-        return rhs;
+        *(int*)result = *(int*)((nint)h + 8);
+        return result;
     }
 
     public static uint* AllocateArray(uint count, uint* where)
