@@ -810,8 +810,7 @@ unsafe partial class Module {
 
     public static LPen** PenVectorFill(std.PenVector* h, LPen** ptr, uint count, LPen** val)
     {
-        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        PenUninitializedFill(ptr, count, val, (std.PenAllocator*)h, tag);
+        PenUninitializedFill(ptr, count, val, (std.PenAllocator*)h, default(std._Nonscalar_ptr_iterator_tag));
         return (LPen**)((nint)ptr + (int)(count * 4u));
     }
 
@@ -909,8 +908,7 @@ unsafe partial class Module {
 
     public static void PenUninitializedFill(LPen** first, uint count, LPen** val, std.PenAllocator* al)
     {
-        std._Nonscalar_ptr_iterator_tag ptrCat = default(std._Nonscalar_ptr_iterator_tag);
-        PenUninitializedFill(first, count, val, al, ptrCat);
+        PenUninitializedFill(first, count, val, al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     public static void DestroyRange(LPen** first, LPen** last, std.PenAllocator* al)
@@ -1149,8 +1147,7 @@ unsafe partial class Module {
 
     public static uint* UIntUninitializedCopy(std.UIntIterator first, std.UIntIterator last, uint* dest, std.UIntAllocator* al)
     {
-        std._Nonscalar_ptr_iterator_tag tag = default(std._Nonscalar_ptr_iterator_tag);
-        return UIntUninitializedCopy(first, last, dest, al, tag);
+        return UIntUninitializedCopy(first, last, dest, al, default(std._Nonscalar_ptr_iterator_tag));
     }
 
     public static std._Nonscalar_ptr_iterator_tag PointerCategory(std.UIntIterator* first, uint** last)
