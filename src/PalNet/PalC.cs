@@ -358,13 +358,13 @@ internal unsafe partial class Module {
 }
 
 unsafe partial class Module {
-    public static std.UIntConstIterator* UIntIteratorCopy(std.UIntConstIterator* h, std.UIntConstIterator* iter)
+    public static std.UIntConstIterator* UIntConstIteratorCopy(std.UIntConstIterator* h, std.UIntConstIterator* iter)
     {
         *(int*)h = *(int*)iter;
         return h;
     }
 
-    public static uint* UIntIteratorPtr(std.UIntConstIterator* h)
+    public static uint* UIntConstIteratorPtr(std.UIntConstIterator* h)
     {
         return (uint*)*(int*)h;
     }
