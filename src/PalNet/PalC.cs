@@ -947,7 +947,7 @@ unsafe partial class Module {
 
     public static std.PenConstIterator* PenConstIteratorDecrement(std.PenConstIterator* h)
     {
-        *(int*)h = *(int*)h + -4;
+        *(int*)h = *(int*)h - 4;
         return h;
     }
 
